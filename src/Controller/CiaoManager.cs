@@ -8,6 +8,8 @@ using System.Text;
 
 namespace zalbeVo.Controller
 {
+    using Status = zalbeVo.Models.CiaoManager.Status;
+
     public class CiaoManager
     {
         private clsFunc Funzione = new clsFunc();

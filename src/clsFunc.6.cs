@@ -1,0 +1,81 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.OleDb;
+using System.IO;
+
+namespace zalbeVo
+{
+    public partial class clsFunc
+    {
+        static readonly object syncLog = new object();
+
+        /// <summary>
+        /// Appends a timestamped line to the daily log file of the logPath folder when level is at
+        /// or under logLevel (1 error, 2 info, 3 detail, 4 full payloads). It never throws: it is
+        /// called from every catch block.
+        /// </summary>
+        public void logger(int level, string message)
+        {
+            try
+            {
+                int logLevel;
+                if (!int.TryParse(ConfigurationManager.AppSettings["logLevel"], out logLevel) || level > logLevel)
+                    return;
+                string logPath = ConfigurationManager.AppSettings["logPath"];
+                Directory.CreateDirectory(logPath);
+                lock (syncLog)
+                {
+                    File.AppendAllText(Path.Combine(logPath, "zalbeVo_" + DateTime.Now.ToString("yyyyMMdd") + ".log"),
+                        DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " [" + level + "] " + message + Environment.NewLine);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// The tables of a room as the roomStatus the tablets read: orderBy "1" orders them by
+        /// VAL(NUMERO), anything else by id, like getStatoSalaDetail.
+        /// </summary>
+        public roomStatus getRoomStatus(string numeroSala, string orderBy)
+        {
+            roomStatus output = new roomStatus();
+            OleDbConnection cn = new OleDbConnection();
+            try
+            {
+                logger(3, "Stato tavoli sala " + numeroSala + " ordinamento " + orderBy);
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
+                cn.Open();
+                OleDbCommand cmd = new OleDbCommand("SELECT NUMERO,DESCRIZIONE,VALORE,STATO,CODICECONTO,UTILIZZATO FROM TABTAVOLI WHERE CATEGORIA=? ORDER BY " + (orderBy == "1" ? "VAL(NUMERO)" : "ID"), cn);
+                cmd.Parameters.AddWithValue("?", numeroSala ?? string.Empty);
+                logger(4, cmd.CommandText);
+                OleDbDataReader r = cmd.ExecuteReader();
+                while (r.Read())
+                {
+                    output.tables.Add(new roomTable
+                    {
+                        TableNumber = r[0].ToString(),
+                        Description = r[1].ToString(),
+                        Amount = r[2].ToString().Trim() == string.Empty ? 0 : decimal.Parse(r[2].ToString()),
+                        Status = r[3].ToString(),
+                        BillCode = r[4].ToString(),
+                        Used = r[5].ToString()
+                    });
+                }
+                r.Close();
+                cn.Close();
+                output.status = new executionStatus { ERROR_CODE = 0, ERROR_DESCRIPTION = output.tables.Count + " tavoli" };
+            }
+            catch (Exception ex)
+            {
+                if (cn.State != ConnectionState.Closed) cn.Close();
+                logger(1, ex.Message);
+                logger(3, ex.StackTrace);
+                output.status = new executionStatus { ERROR_CODE = 1, ERROR_DESCRIPTION = ex.Message };
+            }
+            return output;
+        }
+    }
+}
