@@ -36,7 +36,7 @@ namespace System.Data.OleDb
             {
                 var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
                 object file;
-                return builder.TryGetValue("Data Source", out file) ? Path.GetFullPath(file.ToString()) : string.Empty;
+                return builder.TryGetValue("Data Source", out file) ? Path.GetFullPath(file.ToString().Replace('\\', Path.DirectorySeparatorChar)) : string.Empty;
             }
         }
 

@@ -43,6 +43,8 @@ namespace System.Data.OleDb
                     object value;
                     try { value = reader.GetValue(i); }
                     catch (FormatException) { value = reader.GetString(i); }
+                    // Mono.Data.Sqlite reads a REAL column as a Single; the stored value is a double.
+                    if (value is float) value = reader.GetDouble(i);
                     row[i] = JetValue(value, declared[i]);
                 }
                 rows.Add(row);
