@@ -864,7 +864,7 @@ namespace zalbeVo
                     tavolo = tavolo + "/" + DateTime.Now.Year.ToString();
                 }
 
-                string fileNameTmp = webapptest.AppSettings.Settings["pathExtra"].Value.ToString() + "\\" + verificaNomeFileStampa("TABLET_" + nomeTipoConto + "_" + numeroConto + ".tmpP01");
+                string fileNameTmp = webapptest.AppSettings.Settings["pathExtra"].Value.ToString() + Path.DirectorySeparatorChar + verificaNomeFileStampa("TABLET_" + nomeTipoConto + "_" + numeroConto + ".tmpP01");
                 string fileName = fileNameTmp.Replace(".tmp", ".");
 
                 functionLibrary.logger(3, "Creo File di Stampa " + fileNameTmp);

@@ -918,7 +918,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 1
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtra"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP01";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtra"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP01";
 
 
 
@@ -1051,7 +1051,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 2
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP02";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP02";
                             // With tralasciaPrnComanda2 at "1", the ticket is only logged and no
                             // file is created. Any value other than "0" or "1" also creates no
                             // file, silently.
@@ -1170,7 +1170,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 3
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP03";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP03";
                             if (fileConfig.AppSettings.Settings["tralasciaPrnComanda3"].Value.ToString() == "1")
                             {
                                 logger(3, "Richiesta Stampa ma stampante 3 disattivata per Cassa " + fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString() + " | Comanda non generata come richiesto");
@@ -1283,7 +1283,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 4
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP04";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP04";
                             if (fileConfig.AppSettings.Settings["tralasciaPrnComanda4"].Value.ToString() == "1")
                             {
                                 logger(3, "Richiesta Stampa ma stampante 4 disattivata per Cassa " + fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString() + " | Comanda non generata come richiesto");
@@ -1402,7 +1402,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 5
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP05";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP05";
                             if (fileConfig.AppSettings.Settings["tralasciaPrnComanda5"].Value.ToString() == "1")
                             {
                                 logger(3, "Richiesta Stampa ma stampante 5 disattivata per Cassa " + fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString() + " | Comanda non generata come richiesto");
@@ -1518,7 +1518,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 6
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP06";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP06";
                             if (fileConfig.AppSettings.Settings["tralasciaPrnComanda6"].Value.ToString() == "1")
                             {
                                 logger(3, "Richiesta Stampa ma stampante 6 disattivata per Cassa " + fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString() + " | Comanda non generata come richiesto");
@@ -1629,7 +1629,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 7
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP07";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP07";
                             if (fileConfig.AppSettings.Settings["tralasciaPrnComanda7"].Value.ToString() == "1")
                             {
                                 logger(3, "Richiesta Stampa ma stampante 7 disattivata per Cassa " + fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString() + " | Comanda non generata come richiesto");
@@ -1741,7 +1741,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 8
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP08";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP08";
                             if (fileConfig.AppSettings.Settings["tralasciaPrnComanda8"].Value.ToString() == "1")
                             {
                                 logger(3, "Richiesta Stampa ma stampante 8 disattivata per Cassa " + fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString() + " | Comanda non generata come richiesto");
@@ -1852,7 +1852,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 9
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP09";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP09";
                             if (fileConfig.AppSettings.Settings["tralasciaPrnComanda9"].Value.ToString() == "1")
                             {
                                 logger(3, "Richiesta Stampa ma stampante 9 disattivata per Cassa " + fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString() + " | Comanda non generata come richiesto");
@@ -1965,7 +1965,7 @@ namespace zalbeVo
                         {
                             // Preparo Comande : stampante 10
 
-                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + "\\TABLET_PRINT_" + nConto + ".tmpP010";
+                            string path2Print = fileConfig.AppSettings.Settings["pathExtraComande"].Value.ToString() + Path.DirectorySeparatorChar + "TABLET_PRINT_" + nConto + ".tmpP010";
                             if (fileConfig.AppSettings.Settings["tralasciaPrnComanda10"].Value.ToString() == "1")
                             {
                                 logger(3, "Richiesta Stampa ma stampante 10 disattivata per Cassa " + fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString() + " | Comanda non generata come richiesto");

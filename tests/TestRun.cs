@@ -30,11 +30,10 @@ namespace zalbeVo.Tests
                 {
                     Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     if (Directory.Exists("testrun")) Directory.Delete("testrun", true);
-                    Directory.CreateDirectory("testrun/Cassa");
-                    if (Directory.Exists("Cassa"))
-                        foreach (string file in Directory.GetFiles("Cassa")) File.Copy(file, Path.Combine("testrun/Cassa", Path.GetFileName(file)));
                     ready = true;
                 }
+                Directory.CreateDirectory("testrun/Cassa");
+                foreach (string file in Directory.GetFiles("Cassa")) File.Copy(file, Path.Combine("testrun/Cassa", Path.GetFileName(file)), true);
                 MakeDatabase("testrun/dbCassa.mdb", "data/main.sql");
                 MakeDatabase("testrun/dbCassaStorico.mdb", "data/history.sql");
                 foreach (string folder in new[] { "print/extra", "print/comande", "print/scontrini", "print/storico" })
@@ -54,6 +53,14 @@ namespace zalbeVo.Tests
                 string sql = File.ReadAllText("data/dbCassa.sql") + (File.Exists(rows) ? File.ReadAllText(rows) : string.Empty);
                 using (var command = new SqliteCommand(sql, connection)) command.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>Changes one setting of the test run's copy of Cassa.exe.config.</summary>
+        protected static void SetCassa(string key, string value)
+        {
+            var config = System.Configuration.ConfigurationManager.OpenExeConfiguration("testrun/Cassa/Cassa.exe");
+            config.AppSettings.Settings[key].Value = value;
+            config.Save();
         }
 
         /// <summary>One value read straight from the main (or history) database.</summary>

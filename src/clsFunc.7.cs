@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Data.OleDb;
+using System.IO;
+using garlalinClassLib;
+
+namespace zalbeVo
+{
+    public partial class clsFunc
+    {
+        /// <summary>
+        /// The print header kept in TABEXTRA (TIPO 'INTESTAZIONE': VALORE name, VALORE1 address,
+        /// VALORE2 city, VALORE3 VAT number) as "\n"-separated lines. Type "1" is for the printer and
+        /// prints the name in double height; "3" is the plain text of the mail.
+        /// </summary>
+        public string intestazioneStampe(string tipoIntestazione)
+        {
+            OleDbConnection cn = new OleDbConnection();
+            try
+            {
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
+                cn.Open();
+                OleDbCommand cmd = new OleDbCommand("SELECT VALORE,VALORE1,VALORE2,VALORE3 FROM TABEXTRA WHERE TIPO='INTESTAZIONE'", cn);
+                OleDbDataReader r = cmd.ExecuteReader();
+                List<string> righe = new List<string>();
+                while (r.Read())
+                {
+                    for (int i = 0; i < 4; i++)
+                    {
+                        if (r[i].ToString().Trim() == string.Empty) continue;
+                        string riga = (i == 3 ? "P.IVA " : "") + r[i].ToString();
+                        righe.Add(i == 0 && tipoIntestazione == "1" ? "\u001B!" + (char)16 + riga + "\u001B!" + (char)0 : riga);
+                    }
+                }
+                r.Close();
+                cn.Close();
+                return string.Join("\n", righe);
+            }
+            catch (Exception ex)
+            {
+                if (cn.State != ConnectionState.Closed) cn.Close();
+                logger(1, ex.Message);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>The table-type label of a room (t_r_sale → t_t_sale.TIPO), "Tavolo" in the till's language when the room has none.</summary>
+        public string getTableTypeFromCodSala(string codSala)
+        {
+            OleDbConnection cn = new OleDbConnection();
+            try
+            {
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
+                cn.Open();
+                OleDbCommand cmd = new OleDbCommand("SELECT c.TIPO FROM T_R_SALE b INNER JOIN T_T_SALE c ON b.C_TYPE = c.COD WHERE b.C_SALA = VAL(?)", cn);
+                cmd.Parameters.AddWithValue("?", codSala ?? string.Empty);
+                OleDbDataReader r = cmd.ExecuteReader();
+                string tipo = r.Read() ? r[0].ToString() : string.Empty;
+                r.Close();
+                cn.Close();
+                if (tipo.Trim() != string.Empty) return tipo;
+            }
+            catch (Exception ex)
+            {
+                if (cn.State != ConnectionState.Closed) cn.Close();
+                logger(1, ex.Message);
+            }
+            Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+            return new clsLanguage().getStringDescription("stp.descTavolo", fileConfig.AppSettings.Settings["appLang"].Value.ToString());
+        }
+
+        /// <summary>
+        /// Copies a kitchen ticket to the printers that TAB_MAP_PRN maps for the room and printer
+        /// (MAP_TYPE '1', COD_FILTER the room, MAP_FILTER the printer), as TABLET_PRINT_nConto_printer.P0dest
+        /// beside it. A missing ticket copies nothing.
+        /// </summary>
+        public void creaCopiaComanda(string codStampante, string pathFileComanda, string nConto, string codSala)
+        {
+            if (!File.Exists(pathFileComanda)) return;
+            OleDbConnection cn = new OleDbConnection();
+            cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
+            cn.Open();
+            OleDbCommand cmd = new OleDbCommand("SELECT COD_PRN_DEST FROM TAB_MAP_PRN WHERE MAP_TYPE='1' AND COD_FILTER=? AND MAP_FILTER=?", cn);
+            cmd.Parameters.AddWithValue("?", codSala ?? string.Empty);
+            cmd.Parameters.AddWithValue("?", codStampante);
+            OleDbDataReader r = cmd.ExecuteReader();
+            while (r.Read())
+            {
+                string copia = Path.Combine(Path.GetDirectoryName(pathFileComanda), "TABLET_PRINT_" + nConto + "_" + codStampante + ".P0" + r[0].ToString());
+                logger(3, "Copia comanda stampante " + codStampante + " su stampante " + r[0].ToString() + ": " + copia);
+                File.Copy(pathFileComanda, copia, true);
+            }
+            r.Close();
+            cn.Close();
+        }
+
+        /// <summary>
+        /// Inserts ("INSERT"), updates ("UPDATE"), deletes ("DELETE") or reads (any other action)
+        /// the reservation of a table. The first table of the answer holds the table's reservations,
+        /// with the result code ("0" ok, "1" error) at ordinal 13 and its text at 14.
+        /// </summary>
+        public DataSet manageReservation(string orderNum, string tableNum, string reservationTime, string reservationDate, string reservationName, string reservationAddress, string reservationPhone, string reservationNotes, string reservationOwner, string reservationMail, string reservationAction)
+        {
+            DataSet ds = new DataSet();
+            DataTable dt = ds.Tables.Add("reservation");
+            foreach (string col in new[] { "ORDER_NUM", "TABLE_NUM", "RESERVATION_TIME", "RESERVATION_DAY", "RESERVATION_GUEST", "RESERVATION_ADDRESS", "RESERVATION_MOBILE", "RESERVATION_NOTE", "CREATOR_OWNER", "RESERVATION_MAIL", "RESERVATION_STATUS", "TIMESTAMP_CREATION", "TIMESTAMP_UPDATE", "RESULT_CODE", "RESULT_DESCRIPTION" })
+                dt.Columns.Add(col, typeof(string));
+            OleDbConnection cn = new OleDbConnection();
+            try
+            {
+                logger(3, "Prenotazione " + reservationAction + " tavolo " + tableNum);
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
+                cn.Open();
+                string adesso = DateTime.Now.ToString("dd/MM/yyyy HH.mm.ss");
+                string[] valori = { orderNum, reservationTime, reservationDate, reservationName, reservationAddress, reservationPhone, reservationNotes, reservationOwner, reservationMail };
+                OleDbCommand cmd = null;
+                if (reservationAction == "INSERT")
+                    cmd = new OleDbCommand("INSERT INTO TAB_RESERVATIONS (ORDER_NUM,RESERVATION_TIME,RESERVATION_DAY,RESERVATION_GUEST,RESERVATION_ADDRESS,RESERVATION_MOBILE,RESERVATION_NOTE,CREATOR_OWNER,RESERVATION_MAIL,TIMESTAMP_CREATION,TIMESTAMP_UPDATE,RESERVATION_STATUS,TABLE_NUM) VALUES(?,?,?,?,?,?,?,?,?,?,?,'ATTIVA',?)", cn);
+                if (reservationAction == "UPDATE")
+                    cmd = new OleDbCommand("UPDATE TAB_RESERVATIONS SET ORDER_NUM=?,RESERVATION_TIME=?,RESERVATION_DAY=?,RESERVATION_GUEST=?,RESERVATION_ADDRESS=?,RESERVATION_MOBILE=?,RESERVATION_NOTE=?,CREATOR_OWNER=?,RESERVATION_MAIL=?,TIMESTAMP_UPDATE=? WHERE TABLE_NUM=?", cn);
+                if (cmd != null)
+                {
+                    foreach (string valore in valori) cmd.Parameters.AddWithValue("?", valore ?? string.Empty);
+                    if (reservationAction == "INSERT") cmd.Parameters.AddWithValue("?", adesso);
+                    cmd.Parameters.AddWithValue("?", adesso);
+                }
+                if (reservationAction == "DELETE")
+                    cmd = new OleDbCommand("DELETE FROM TAB_RESERVATIONS WHERE TABLE_NUM=?", cn);
+                string esito = "Prenotazioni lette";
+                if (cmd != null)
+                {
+                    cmd.Parameters.AddWithValue("?", tableNum ?? string.Empty);
+                    logger(4, cmd.CommandText);
+                    esito = "Prenotazione " + reservationAction + ": " + cmd.ExecuteNonQuery() + " righe";
+                }
+                OleDbCommand sel = new OleDbCommand("SELECT ORDER_NUM,TABLE_NUM,RESERVATION_TIME,RESERVATION_DAY,RESERVATION_GUEST,RESERVATION_ADDRESS,RESERVATION_MOBILE,RESERVATION_NOTE,CREATOR_OWNER,RESERVATION_MAIL,RESERVATION_STATUS,TIMESTAMP_CREATION,TIMESTAMP_UPDATE FROM TAB_RESERVATIONS WHERE TABLE_NUM=? ORDER BY ID", cn);
+                sel.Parameters.AddWithValue("?", tableNum ?? string.Empty);
+                OleDbDataReader r = sel.ExecuteReader();
+                while (r.Read())
+                {
+                    DataRow dr = dt.NewRow();
+                    for (int i = 0; i < 13; i++) dr[i] = r[i].ToString();
+                    dt.Rows.Add(dr);
+                }
+                r.Close();
+                cn.Close();
+                if (dt.Rows.Count == 0) dt.Rows.Add(dt.NewRow());
+                foreach (DataRow dr in dt.Rows)
+                {
+                    dr[13] = "0";
+                    dr[14] = esito;
+                }
+            }
+            catch (Exception ex)
+            {
+                if (cn.State != ConnectionState.Closed) cn.Close();
+                logger(1, ex.Message);
+                logger(3, ex.StackTrace);
+                dt.Rows.Clear();
+                DataRow dr = dt.NewRow();
+                dr[13] = "1";
+                dr[14] = ex.Message;
+                dt.Rows.Add(dr);
+            }
+            return ds;
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace zalbeVo.Tests
+{
+    public class BillTests : TestRun
+    {
+        private const string Conto = "01012024120000000";
+
+        private static string Chiudi(string idTipoConto, string descTipoConto) =>
+            new clsConti().chiusuraConto(Conto, "2", "24,00", "01", descTipoConto, idTipoConto, "", "Mario", "Rossi", "", "", "", "", "", "", "CASSA1", 0, 0, 0, 24m);
+
+        [Fact]
+        public void ClosingABillMovesItToTheBooksFreesTheTableAndPrintsTheReceipt()
+        {
+            Assert.Equal("0|Generazione Terminata SCONTRINO", Chiudi("1", "SCONTRINO"));
+            Assert.Equal(24d, Scalar("SELECT IMPORTO FROM TABMOVIMENTI WHERE CODCONTO='" + Conto + "'"));
+            Assert.Equal("10", Scalar("SELECT NUMEROCONTO FROM TABMOVIMENTI WHERE CODCONTO='" + Conto + "'"));
+            Assert.Equal(3L, Scalar("SELECT COUNT(1) FROM TABCONTI WHERE CODCONTO='" + Conto + "' AND STATOTAVOLO='CHIUSO'"));
+            Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP"));
+            Assert.Equal("LIBERATO", Scalar("SELECT STATO FROM TABTAVOLI WHERE NUMERO='2'"));
+            Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TAB_RESERVATIONS"));
+            Assert.Equal(11L, Scalar("SELECT NCONTO FROM TABCONTSCONTRINI WHERE CODSCONTRINI=2"));
+            string receipt = File.ReadAllText(Directory.GetFiles("print/extra").Single());
+            Assert.Contains("Trattoria Da Gino", receipt);
+            Assert.Contains("Pizza Margherita", receipt);
+            Assert.Contains("24,00", receipt);
+        }
+
+        [Fact]
+        public void ClosingKeepsTheReservationWhenTheSettingSaysSo()
+        {
+            SetCassa("EliminaPrenotazioneInChiusura", "1");
+            SetCassa("tipoReg", "OLIVETTI");
+            Assert.Equal("0|Generazione Terminata SCONTRINO", Chiudi("1", "SCONTRINO"));
+            Assert.Equal(1L, Scalar("SELECT COUNT(1) FROM TAB_RESERVATIONS"));
+            Assert.Contains("Pizza Margherita", File.ReadAllText(Directory.GetFiles("print/scontrini").Single()));
+        }
+
+        [Fact]
+        public void ClosingThroughVersion3TakesTheBillDetails()
+        {
+            var bill = new billDetails
+            {
+                CODCONTO = Conto, TIPO = "SCONTRINO",
+                header = new billHeader { NUMEROCONTO = Conto, nTavolo = "2", importo = 24m, tipo = "1", codCassa = "CASSA1", CODOPERATORE = "01", PERCSCONTO = "0", totaleIniziale = 24m }
+            };
+            var result = new clsConti().chiusuraConto_v3(bill, new customer { nome = "Mario", cognome = "Rossi" }, "1");
+            Assert.Equal(0, result.Code);
+            Assert.Equal(24d, Scalar("SELECT IMPORTO FROM TABMOVIMENTI WHERE CODCONTO='" + Conto + "'"));
+            Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP"));
+        }
+
+        [Fact]
+        public void BillViewReadsTheMainOrTheHistoryDatabase()
+        {
+            Chiudi("2", "CONTO");
+            var conti = new clsConti();
+            string main = conti.getBillView(Conto, "0", "it");
+            Assert.StartsWith("0|", main);
+            Assert.Contains("Pizza Margherita", main);
+            string history = conti.getBillView("02022024100000000", "1", "it");
+            Assert.StartsWith("0|", history);
+            Assert.Contains("Caffe espresso", history);
+            Assert.Contains("12,50", history);
+        }
+
+        [Fact]
+        public void RestoringAClosedBillPutsItBackOnItsTable()
+        {
+            string restored = new clsConti().ripristinaConto("02022024100000000", "2");
+            Assert.StartsWith("0|Conto Ripristinato|5", restored);
+            string file = "testrun/dbCassaStorico.mdb";
+            Assert.Equal(2L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP WHERE NTAVOLO='5'", file));
+            Assert.Equal("RIPRISTINATO", Scalar("SELECT STATOTAVOLO FROM TABCONTI LIMIT 1", file));
+            Assert.Equal(12.5d, Scalar("SELECT VALORE FROM TABTAVOLI WHERE NUMERO='5'", file));
+        }
+
+        [Fact]
+        public void ReservationsAreInsertedReadUpdatedAndDeleted()
+        {
+            var fn = new clsFunc();
+            var inserted = fn.manageReservation("", "10", "21.00", "15/12/2026", "Sig. Blu", "", "333", "", "01", "blu@example.it", "INSERT").Tables[0];
+            Assert.Equal("0", inserted.Rows[0][13]);
+            Assert.Equal("Sig. Blu", inserted.Rows[0]["RESERVATION_GUEST"]);
+            fn.manageReservation("", "10", "22.00", "15/12/2026", "Sig. Blu", "", "333", "", "01", "blu@example.it", "UPDATE");
+            var read = fn.manageReservation("", "10", "", "", "", "", "", "", "", "", "READ").Tables[0];
+            Assert.Equal("22.00", read.Rows.Cast<System.Data.DataRow>().Single()["RESERVATION_TIME"]);
+            var deleted = fn.manageReservation("", "10", "", "", "", "", "", "", "", "", "DELETE").Tables[0];
+            Assert.Equal("0", deleted.Rows[0][13]);
+            Assert.Equal("Prenotazione DELETE: 1 righe", deleted.Rows[0][14]);
+            Assert.Equal(1L, Scalar("SELECT COUNT(1) FROM TAB_RESERVATIONS"));
+        }
+    }
+}
