@@ -9,8 +9,29 @@ namespace zalbeVo
 {
     public partial class clsFunc
     {
-        /// <summary>Runs a query on the main database and hands each row to read.</summary>
-        private void leggiRighe(string sql, Action<OleDbDataReader> read, params string[] parametri)
+        /// <summary>Runs a query on database db (1 main, 2 history) and hands each row to read.</summary>
+        private void leggiRighe(int db, string sql, Action<OleDbDataReader> read, params object[] parametri)
+        {
+            OleDbConnection cn = new OleDbConnection();
+            try
+            {
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings[db].ToString();
+                cn.Open();
+                OleDbCommand cmd = new OleDbCommand(sql, cn);
+                foreach (object p in parametri) cmd.Parameters.AddWithValue("?", p ?? string.Empty);
+                logger(4, cmd.CommandText);
+                OleDbDataReader r = cmd.ExecuteReader();
+                while (r.Read()) read(r);
+                r.Close();
+            }
+            finally
+            {
+                if (cn.State != ConnectionState.Closed) cn.Close();
+            }
+        }
+
+        /// <summary>Runs a statement on the main database and answers the rows it touched.</summary>
+        private int eseguiComando(string sql, params object[] parametri)
         {
             OleDbConnection cn = new OleDbConnection();
             try
@@ -18,11 +39,9 @@ namespace zalbeVo
                 cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
                 cn.Open();
                 OleDbCommand cmd = new OleDbCommand(sql, cn);
-                foreach (string p in parametri) cmd.Parameters.AddWithValue("?", p ?? string.Empty);
+                foreach (object p in parametri) cmd.Parameters.AddWithValue("?", p ?? string.Empty);
                 logger(4, cmd.CommandText);
-                OleDbDataReader r = cmd.ExecuteReader();
-                while (r.Read()) read(r);
-                r.Close();
+                return cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -40,7 +59,7 @@ namespace zalbeVo
         {
             logger(3, "Esportazione articoli menu");
             List<MenuItem> items = new List<MenuItem>();
-            leggiRighe("SELECT CODICE,DESCRIZIONE,PREZZO,PREZZO2,PREZZO3,PREZZO4,IVA,CATEGORIA,CODPRINT,GIACENZA FROM TABARTICOLI ORDER BY CODICE", r => items.Add(new MenuItem
+            leggiRighe(1, "SELECT CODICE,DESCRIZIONE,PREZZO,PREZZO2,PREZZO3,PREZZO4,IVA,CATEGORIA,CODPRINT,GIACENZA FROM TABARTICOLI ORDER BY CODICE", r => items.Add(new MenuItem
             {
                 code = r[0].ToString(), description = r[1].ToString(), price = numero(r[2]), price2 = numero(r[3]), price3 = numero(r[4]), price4 = numero(r[5]),
                 vat = r[6].ToString(), category = r[7].ToString(), printer = r[8].ToString(), stock = (int)numero(r[9])
@@ -53,7 +72,7 @@ namespace zalbeVo
         {
             Menu menu = new Menu();
             List<MenuItem> items = getMenuItems();
-            leggiRighe("SELECT CODCATEGORIA,DESCRIZIONE FROM TABCATEGORIEARTICOLI ORDER BY P_CAT", r => menu.categories.Add(new MenuCategory
+            leggiRighe(1, "SELECT CODCATEGORIA,DESCRIZIONE FROM TABCATEGORIEARTICOLI ORDER BY P_CAT", r => menu.categories.Add(new MenuCategory
             {
                 code = r[0].ToString(), description = r[1].ToString(), items = items.Where(i => i.category == r[0].ToString()).ToList()
             }));
@@ -66,9 +85,9 @@ namespace zalbeVo
         {
             MenuVariation menu = new MenuVariation();
             List<KeyValuePair<string, MenuVariant>> varianti = new List<KeyValuePair<string, MenuVariant>>();
-            leggiRighe("SELECT CATEGORIA,CODICE,DESCRIZIONE,PREZZO FROM TAB_ANAG_VAR ORDER BY DESCRIZIONE", r => varianti.Add(new KeyValuePair<string, MenuVariant>(r[0].ToString(),
+            leggiRighe(1, "SELECT CATEGORIA,CODICE,DESCRIZIONE,PREZZO FROM TAB_ANAG_VAR ORDER BY DESCRIZIONE", r => varianti.Add(new KeyValuePair<string, MenuVariant>(r[0].ToString(),
                 new MenuVariant { code = r[1].ToString(), description = r[2].ToString(), price = numero(r[3]) })));
-            leggiRighe("SELECT CODICE,DESCRIZIONE FROM TAB_CATEGORIE_VARIANTI ORDER BY ID", r => menu.categories.Add(new MenuVariantCategory
+            leggiRighe(1, "SELECT CODICE,DESCRIZIONE FROM TAB_CATEGORIE_VARIANTI ORDER BY ID", r => menu.categories.Add(new MenuVariantCategory
             {
                 code = r[0].ToString(), description = r[1].ToString(), variants = varianti.Where(v => v.Key == r[0].ToString()).Select(v => v.Value).ToList()
             }));
@@ -80,7 +99,7 @@ namespace zalbeVo
         public List<backgroundColorItems> getBackgroundItemColor()
         {
             List<backgroundColorItems> colori = new List<backgroundColorItems>();
-            leggiRighe("SELECT b.COD_ARTICOLO,c.COLORE FROM TAB_ARTICOLO_COLORE b INNER JOIN TAB_COLORI c ON b.COD_COLORE = c.COD_COLORE ORDER BY VAL(b.COD_ARTICOLO)",
+            leggiRighe(1, "SELECT b.COD_ARTICOLO,c.COLORE FROM TAB_ARTICOLO_COLORE b INNER JOIN TAB_COLORI c ON b.COD_COLORE = c.COD_COLORE ORDER BY VAL(b.COD_ARTICOLO)",
                 r => colori.Add(new backgroundColorItems { itemCode = r[0].ToString(), color = r[1].ToString() }));
             return colori;
         }
@@ -88,27 +107,15 @@ namespace zalbeVo
         /// <summary>Writes the TAB_ITEM_DESIGN row of the item in the first value: updated, or inserted when missing.</summary>
         public string managingItemDesign(string codArticolo, string bgColor, string fgColor, string fontName, string fontSize, string fontBold, string fontItalic, string textAlign, string img, string imgPosition, string borderColor, string borderSize, string width, string height, string posX, string posY, string page, string visible, string timestampEdit)
         {
-            string[] valori = { bgColor, fgColor, fontName, fontSize, fontBold, fontItalic, textAlign, img, imgPosition, borderColor, borderSize, width, height, posX, posY, page, visible, timestampEdit, codArticolo };
-            OleDbConnection cn = new OleDbConnection();
+            object[] valori = { bgColor, fgColor, fontName, fontSize, fontBold, fontItalic, textAlign, img, imgPosition, borderColor, borderSize, width, height, posX, posY, page, visible, timestampEdit, codArticolo };
             try
             {
-                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
-                cn.Open();
-                OleDbCommand cmd = new OleDbCommand("UPDATE TAB_ITEM_DESIGN SET BG_COLOR=?,FG_COLOR=?,FONT_NAME=?,FONT_SIZE=?,FONT_BOLD=?,FONT_ITALIC=?,TEXT_ALIGN=?,IMG=?,IMG_POSITION=?,BORDER_COLOR=?,BORDER_SIZE=?,WIDTH=?,HEIGHT=?,POS_X=?,POS_Y=?,PAGE=?,VISIBLE=?,TIMESTAMP_EDIT=? WHERE COD_ARTICOLO=?", cn);
-                foreach (string v in valori) cmd.Parameters.AddWithValue("?", v ?? string.Empty);
-                logger(4, cmd.CommandText);
-                if (cmd.ExecuteNonQuery() == 0)
-                {
-                    cmd.CommandText = "INSERT INTO TAB_ITEM_DESIGN (BG_COLOR,FG_COLOR,FONT_NAME,FONT_SIZE,FONT_BOLD,FONT_ITALIC,TEXT_ALIGN,IMG,IMG_POSITION,BORDER_COLOR,BORDER_SIZE,WIDTH,HEIGHT,POS_X,POS_Y,PAGE,VISIBLE,TIMESTAMP_EDIT,COD_ARTICOLO) VALUES(?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
-                    logger(4, cmd.CommandText);
-                    cmd.ExecuteNonQuery();
-                }
-                cn.Close();
+                if (eseguiComando("UPDATE TAB_ITEM_DESIGN SET BG_COLOR=?,FG_COLOR=?,FONT_NAME=?,FONT_SIZE=?,FONT_BOLD=?,FONT_ITALIC=?,TEXT_ALIGN=?,IMG=?,IMG_POSITION=?,BORDER_COLOR=?,BORDER_SIZE=?,WIDTH=?,HEIGHT=?,POS_X=?,POS_Y=?,PAGE=?,VISIBLE=?,TIMESTAMP_EDIT=? WHERE COD_ARTICOLO=?", valori) == 0)
+                    eseguiComando("INSERT INTO TAB_ITEM_DESIGN (BG_COLOR,FG_COLOR,FONT_NAME,FONT_SIZE,FONT_BOLD,FONT_ITALIC,TEXT_ALIGN,IMG,IMG_POSITION,BORDER_COLOR,BORDER_SIZE,WIDTH,HEIGHT,POS_X,POS_Y,PAGE,VISIBLE,TIMESTAMP_EDIT,COD_ARTICOLO) VALUES(?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)", valori);
                 return "0|Design articolo " + codArticolo + " aggiornato";
             }
             catch (Exception ex)
             {
-                if (cn.State != ConnectionState.Closed) cn.Close();
                 logger(1, ex.Message);
                 return "1|" + ex.Message;
             }
@@ -120,7 +127,7 @@ namespace zalbeVo
         {
             itemStockWarehouse stock = new itemStockWarehouse { status = new executionStatus { ERROR_CODE = 0, ERROR_DESCRIPTION = "OK" } };
             stock.item = new itemWarehouse { itemCode = r[0].ToString(), itemDescription = r[1].ToString(), itemStock = (int)numero(r[2]), itemMinimumStock = (int)numero(r[3]) };
-            leggiRighe("SELECT b.CODICE,b.DESCRIZIONE,a.QTA,b.QTA_MAG,b.QTA_MIN FROM TAB_ITEM_RECIPE_ING a INNER JOIN TAB_DB_MATERIEPRIME b ON a.COD_MATERIA = b.CODICE WHERE a.COD_ITEM = ?", i =>
+            leggiRighe(1, "SELECT b.CODICE,b.DESCRIZIONE,a.QTA,b.QTA_MAG,b.QTA_MIN FROM TAB_ITEM_RECIPE_ING a INNER JOIN TAB_DB_MATERIEPRIME b ON a.COD_MATERIA = b.CODICE WHERE a.COD_ITEM = ?", i =>
             {
                 ingredientsWarehouse ing = new ingredientsWarehouse { code = i[0].ToString(), name = i[1].ToString(), quantity = numero(i[2]), ingredientStock = numero(i[3]), ingredientMinimumStock = numero(i[4]) };
                 ing.leftAmount = ing.quantity > 0 ? (int)Math.Floor(ing.ingredientStock / ing.quantity) : 0;
@@ -133,7 +140,7 @@ namespace zalbeVo
         public itemStockWarehouse getItemStockWarehouse(string itemCode)
         {
             itemStockWarehouse stock = null;
-            leggiRighe(queryGiacenze + "WHERE CODICE=VAL(?)", r => stock = giacenzaArticolo(r), itemCode);
+            leggiRighe(1, queryGiacenze + "WHERE CODICE=VAL(?)", r => stock = giacenzaArticolo(r), itemCode);
             return stock ?? new itemStockWarehouse
             {
                 status = new executionStatus { ERROR_CODE = 1, ERROR_DESCRIPTION = "Articolo " + itemCode + " non trovato" },
@@ -145,7 +152,7 @@ namespace zalbeVo
         public List<itemStockWarehouse> getItemsStockWarehouse(string category)
         {
             List<itemStockWarehouse> output = new List<itemStockWarehouse>();
-            leggiRighe(queryGiacenze + "WHERE CATEGORIA=? OR ?='' ORDER BY CODICE", r => output.Add(giacenzaArticolo(r)), category, (category ?? string.Empty).Trim());
+            leggiRighe(1, queryGiacenze + "WHERE CATEGORIA=? OR ?='' ORDER BY CODICE", r => output.Add(giacenzaArticolo(r)), category, (category ?? string.Empty).Trim());
             return output;
         }
 
@@ -153,7 +160,7 @@ namespace zalbeVo
         public ingredientsStock getIngredientsWarehouse()
         {
             ingredientsStock output = new ingredientsStock();
-            leggiRighe("SELECT CODICE,DESCRIZIONE,QTA_MAG,QTA_MIN FROM TAB_DB_MATERIEPRIME ORDER BY CODICE", r => output.ingredients.Add(new ingredientsWarehouse
+            leggiRighe(1, "SELECT CODICE,DESCRIZIONE,QTA_MAG,QTA_MIN FROM TAB_DB_MATERIEPRIME ORDER BY CODICE", r => output.ingredients.Add(new ingredientsWarehouse
             {
                 code = r[0].ToString(), name = r[1].ToString(), ingredientStock = numero(r[2]), ingredientMinimumStock = numero(r[3])
             }));
@@ -165,7 +172,7 @@ namespace zalbeVo
         public RechargeItem GetRechargeItem()
         {
             RechargeItem output = new RechargeItem { Result = new Result { Code = 1, Description = "Articolo ricarica non configurato" } };
-            leggiRighe("SELECT b.CODICE,b.DESCRIZIONE,b.PREZZO FROM TABARTICOLI b WHERE b.CODICE = (SELECT VAL(VALORE1) FROM TABEXTRA WHERE TIPO='RICARICA' AND VALORE='1')", r =>
+            leggiRighe(1, "SELECT b.CODICE,b.DESCRIZIONE,b.PREZZO FROM TABARTICOLI b WHERE b.CODICE = (SELECT VAL(VALORE1) FROM TABEXTRA WHERE TIPO='RICARICA' AND VALORE='1')", r =>
             {
                 output.itemCode = r[0].ToString();
                 output.description = r[1].ToString();
@@ -182,7 +189,7 @@ namespace zalbeVo
         public List<promo> getPromo(string codCassa, string codOperatore, string value, string codConto)
         {
             List<promo> promos = new List<promo>();
-            leggiRighe("SELECT COD_PROMO,DESCRIZIONE,PERC_SCONTO,IMPORTO_MIN FROM TAB_PROMO WHERE ATTIVA='1' AND (COD_CASSA='' OR COD_CASSA=?) AND (COD_OPERATORE='' OR COD_OPERATORE=?) AND IMPORTO_MIN <= ? " +
+            leggiRighe(1, "SELECT COD_PROMO,DESCRIZIONE,PERC_SCONTO,IMPORTO_MIN FROM TAB_PROMO WHERE ATTIVA='1' AND (COD_CASSA='' OR COD_CASSA=?) AND (COD_OPERATORE='' OR COD_OPERATORE=?) AND IMPORTO_MIN <= ? " +
                 "AND (COD_ARTICOLO='' OR COD_ARTICOLO IN (SELECT CODART FROM TABCONTITEMP WHERE CODCONTO=?)) ORDER BY COD_PROMO", r => promos.Add(new promo
             {
                 code = r[0].ToString(), description = r[1].ToString(), discountPercent = numero(r[2]), minimumAmount = numero(r[3]), STATUS_CODE = 0, STATUS_DESCRIPTION = "OK"
