@@ -33,6 +33,8 @@ namespace garlalinClassLib
             { "frmCassa.msg34", new[] { "Ingrediente mVAR1 in esaurimento: bastano per mVAR2 pezzi", "Ingredient mVAR1 running out: enough for mVAR2 pieces" } },
             { "msg.statoTavolo", new[] { "Tavolo in uso da un altro operatore", "Table in use by another operator" } },
             { "msg.operatoreNonTrovato", new[] { "Operatore non trovato", "Operator not found" } },
+            { "msg.partitaIvaValida", new[] { "Partita IVA valida", "VAT number valid" } },
+            { "msg.partitaIvaNonValida", new[] { "Partita IVA non valida", "VAT number not valid" } },
             { "msg.nessunaTimbraturaIngresso", new[] { "Nessuna timbratura di ingresso aperta", "No open clock-in" } },
         };
 
