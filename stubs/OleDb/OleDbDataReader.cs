@@ -41,10 +41,10 @@ namespace System.Data.OleDb
                 for (int i = 0; i < count; i++)
                 {
                     object value;
-                    try { value = reader.GetValue(i); }
-                    catch (FormatException) { value = reader.GetString(i); }
-                    // Mono.Data.Sqlite reads a REAL column as a Single; the stored value is a double.
-                    if (value is float) value = reader.GetDouble(i);
+                    // Mono.Data.Sqlite reads a REAL column as a Single (the stored value is a double)
+                    // and fails on text that its declared type does not take: that stays text.
+                    try { value = reader.GetValue(i); if (value is float) value = reader.GetDouble(i); }
+                    catch (Exception ex) when (ex is FormatException || ex is InvalidCastException) { value = reader.GetString(i); }
                     row[i] = JetValue(value, declared[i]);
                 }
                 rows.Add(row);

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="garlalinCashLightCtrl.asmx.cs" Class="zalbeVo.garlalinCashLightCtrl" %>
