@@ -1527,7 +1527,7 @@ namespace zalbeVo
                     if (!File.Exists(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), "scontrino.txt")))
                     {
                         functionLibrary.logger(3, "Copio " + codFileTmp + ".tmp in scointrino.txt in cartella di spool scontrini " + webapptest.AppSettings.Settings["pathScontrini"].Value.ToString());
-                        File.Copy(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), webapptest.AppSettings.Settings["pathScontrini"].Value.ToString() + @"\scontrino.txt", true);
+                        File.Copy(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), webapptest.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "scontrino.txt", true);
                         functionLibrary.logger(3, "Elimino " + codFileTmp + ".tmp");
                         File.Delete(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
 
@@ -1537,7 +1537,7 @@ namespace zalbeVo
                 {
 
                     functionLibrary.logger(3, "Copio " + codFileTmp + ".tmp in scointrino.txt in cartella di spool scontrini " + webapptest.AppSettings.Settings["pathScontrini"].Value.ToString());
-                    File.Copy(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), webapptest.AppSettings.Settings["pathScontrini"].Value.ToString() + @"\scontrino.txt", true);
+                    File.Copy(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), webapptest.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "scontrino.txt", true);
                     functionLibrary.logger(3, "Elimino " + codFileTmp + ".tmp");
                     File.Delete(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
 

@@ -3440,7 +3440,7 @@ WHERE a.NUMERO=?";
 
                 if (!Fname.ToUpper().StartsWith("C:\\"))
                 {
-                    Fname = System.Configuration.ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\" + Fname;
+                    Fname = System.Configuration.ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + Path.DirectorySeparatorChar + Fname;
                     fn.logger(3, "Path Completo File convertito in: " + Fname);
                 }
 
@@ -4046,24 +4046,24 @@ WHERE a.NUMERO=?";
 
                     if (cnf.AppSettings.Settings["tipoReg"].Value.ToString() == "OLIVETTI")
                     {
-                        System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathScontrini"].Value.ToString() + @"\PRECONTO_T_" + nTavolo + ".txt", false);
+                        System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".txt", false);
 
                         if (bool.Parse(System.Configuration.ConfigurationManager.AppSettings["salvaStoricoScontrini"]))
                         {
 
-                            if (!Directory.Exists(cnf.AppSettings.Settings["pathScontrini"].Value.ToString())) {
-                                Directory.CreateDirectory(cnf.AppSettings.Settings["pathScontrini"].Value.ToString());
+                            if (!Directory.Exists(cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString())) {
+                                Directory.CreateDirectory(cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString());
 
                             }
 
-                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathScontrini"].Value.ToString() + @"\PRECONTO_T_" + nTavolo + ".txt", false);
+                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".txt", false);
                         }
 
                         System.IO.File.Delete("PRECONTO_T_" + nTavolo + ".txt");
                     }
                     if (cnf.AppSettings.Settings["tipoReg"].Value.ToString() == "ZIP")
                     {
-                        System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathScontrini"].Value.ToString() + @"\scontrino.txt", false);
+                        System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "scontrino.txt", false);
                         if (bool.Parse(cnf.AppSettings.Settings["salvaStoricoScontrini"].Value.ToString()))
                         {
 
@@ -4073,7 +4073,7 @@ WHERE a.NUMERO=?";
 
                             }
 
-                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + @"\PRECONTO_T_" + nTavolo + ".txt", false);
+                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".txt", false);
 
                         }
                         System.IO.File.Delete("PRECONTO_T_" + nTavolo + ".txt");
@@ -4081,7 +4081,7 @@ WHERE a.NUMERO=?";
 
                     if (cnf.AppSettings.Settings["tipoReg"].Value.ToString() == "OLIVETTI_300")
                     {
-                        System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathScontrini"].Value.ToString() + @"\PRECONTO_T_" + nTavolo + ".SC", false);
+                        System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".SC", false);
                         if (bool.Parse(cnf.AppSettings.Settings["salvaStoricoScontrini"].Value.ToString()))
                         {
 
@@ -4091,7 +4091,7 @@ WHERE a.NUMERO=?";
 
                             }
 
-                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + @"\PRECONTO_T_" + nTavolo + ".SC", false);
+                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".SC", false);
 
                         }
                         System.IO.File.Delete("PRECONTO_T_" + nTavolo + ".txt");

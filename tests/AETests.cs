@@ -1,4 +1,3 @@
-using zalbeVo.Controller;
 using Xunit;
 
 namespace zalbeVo.Tests
@@ -8,7 +7,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void QrPayloadWithSwappedCharactersGivesTheCompanyName()
         {
-            AEModel model = new AE().getAE("é°cf°çé°id°ç°01234567890°**,°anag°çé°denom°ç°Trattoria Da Gino Srl°");
+            AEModel model = Ws().getAE("é°cf°çé°id°ç°01234567890°**,°anag°çé°denom°ç°Trattoria Da Gino Srl°");
             Assert.Equal(0, model.Result.Code);
             Assert.Equal("Trattoria Da Gino Srl", model.anag.denom);
         }
@@ -16,7 +15,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void BrokenPayloadGivesCodeMinusOne()
         {
-            AEModel model = new AE().getAE("é°anag°ç°");
+            AEModel model = Ws().getAE("é°anag°ç°");
             Assert.Equal(-1, model.Result.Code);
             Assert.Null(model.anag);
         }

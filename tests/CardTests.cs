@@ -16,7 +16,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void ChargeWithDebtTransferPaysTheDebtFirst()
         {
-            var result = new clsFunc().customerCardTransaction(Charge("1"));
+            var result = Ws().customerCardTransaction(Charge("1"));
             Assert.Equal(0, result.executionStatus.ERROR_CODE);
             Assert.Equal("30,00", result.cardTransaction.previousDebit);
             Assert.Equal("20,00", result.cardTransaction.realCharge);
@@ -30,7 +30,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void ChargeWithoutDebtTransferLeavesTheDebt()
         {
-            var result = new clsFunc().customerCardTransaction(Charge("0"));
+            var result = Ws().customerCardTransaction(Charge("0"));
             Assert.Equal("Nuovo saldo CARD 60,00", result.executionStatus.ERROR_DESCRIPTION);
             Assert.Equal(30d, Scalar("SELECT VALORE FROM TABCLIENTI WHERE CODCLI=1"));
             Assert.Equal(60d, Scalar("SELECT SALDO FROM TABCLIENTI WHERE CODCLI=1"));

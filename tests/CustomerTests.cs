@@ -9,7 +9,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void CustomersListLeavesOutTheBlockedOneAndFillsPointsAndConvention()
         {
-            var list = new clsFunc().getCustomersDetails();
+            var list = Ws().GetCustomersDetails();
             Assert.Equal(new[] { 1, 2 }, list.Select(c => c.customer.codCli).ToArray());
             Assert.All(list, c => Assert.Equal(0, c.status.ERROR_CODE));
             var mario = list[0];
@@ -26,7 +26,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void CustomerIsFoundByCodeOrByCardAndAMissingOneGivesCodeOne()
         {
-            var fn = new clsFunc();
+            var fn = Ws();
             Assert.Equal("Bianchi", fn.getCustomerDetails("2", " ").customer.cognome);
             var byCard = fn.getCustomerDetails("2", "CARD001");
             Assert.Equal(1, byCard.customer.codCli);

@@ -11,7 +11,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void KitchenTicketsGoOneFilePerPrinterWithTheRoomCopy()
         {
-            Assert.Equal("0|Procedura Terminata", new clsFunc().preparaComande(Conto, "2", true, "Giulia", "Finestra", "1"));
+            Assert.Equal("0|Procedura Terminata", Ws().preparaComande(Conto, "2", true, "Giulia", "Finestra", "1"));
             string cucina = File.ReadAllText("print/comande/TABLET_PRINT_" + Conto + ".P02");
             Assert.Contains("PRIMI", cucina);
             Assert.Contains("2 Pizza Margherita", cucina);
@@ -29,7 +29,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void WithoutEmettiLaComandaLinesAreMarkedPrintedAndNoFileIsWritten()
         {
-            Assert.Equal("0|Procedura Terminata", new clsFunc().preparaComande(Conto, "2", false, "Giulia", "", "1"));
+            Assert.Equal("0|Procedura Terminata", Ws().preparaComande(Conto, "2", false, "Giulia", "", "1"));
             Assert.Empty(Directory.GetFiles("print/comande"));
             Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP WHERE PRINTSTATE <> '1'"));
         }
@@ -37,23 +37,30 @@ namespace zalbeVo.Tests
         [Fact]
         public void OrderCounterIsSharedOrKeptPerPrinter()
         {
-            var conti = new clsConti();
-            Assert.Equal("8", conti.trovaNumeroComanda("B", "1", "0"));
-            Assert.Equal("4", conti.trovaNumeroComanda("B", "1", "1"));
-            Assert.Equal("8", conti.trovaNumeroComanda("R", "1"));
-            Assert.Equal("9", conti.trovaNumeroComanda("W", ""));
-            Assert.Equal("0", conti.trovaNumeroComanda("B", "0", "0"));
+            var ws = Ws();
+            Assert.Equal("8", ws.getPreparationOrderNumber("B", "1", "0"));
+            Assert.Equal("4", ws.getPreparationOrderNumber("B", "1", "1"));
+            Assert.Equal("8", ws.getPreparationOrderNumber("R", "1"));
+            Assert.Equal("9", ws.getPreparationOrderNumber("W", ""));
+            Assert.Equal("0", ws.getPreparationOrderNumber("B", "0", "0"));
         }
 
         [Fact]
-        public void TableMovePrintsOnTheExtraPrinterAndPerDepartment()
+        public void TableMoveCarriesTheOrderAndPrintsOnTheExtraPrinterAndPerDepartment()
         {
-            var fn = new clsFunc();
-            Assert.Equal("0|Stampa spostamento tavolo eseguita correttamente", fn.stampaSpostamentoTavolo("2", "10", "24,00", Conto, "Giulia", "CASSA1"));
+            var ws = Ws();
+            Assert.Equal("0|Tavoli Spostati: 1, Stampa Descrizione spostamento creata correttamente", ws.spostaTavolo("2", "10", "Giulia", "CASSA1", "1", "1"));
+            Assert.Equal(3L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP WHERE NTAVOLO='10'"));
+            Assert.Equal(Conto, Scalar("SELECT CODICECONTO FROM TABTAVOLI WHERE NUMERO='10'"));
+            Assert.Equal(25.5d, Scalar("SELECT VALORE FROM TABTAVOLI WHERE NUMERO='10'"));
+            Assert.Equal("LIBERATO", Scalar("SELECT STATO FROM TABTAVOLI WHERE NUMERO='2'"));
+            Assert.Equal("10", Scalar("SELECT TABLE_NUM FROM TAB_RESERVATIONS"));
             Assert.Contains("Tavolo Finale:   10", File.ReadAllText("print/extra/CASSA1_SPOSTAMENTO_TAVOLO_" + Conto + ".P01"));
             Assert.Equal(new[] { ".P02", ".P03" }, Directory.GetFiles("print/comande").Select(Path.GetExtension).OrderBy(x => x).ToArray());
             SetCassa("UsaStampanteExtra", "0");
-            Assert.Equal("0|Stampante extra non configurata", fn.stampaSpostamentoTavolo("2", "10", "24,00", Conto, "Giulia", "CASSA1"));
+            Assert.StartsWith("0|", ws.spostaTavolo("10", "2", "Giulia", "CASSA1", "1", "0"));
+            Assert.Single(Directory.GetFiles("print/extra"));
+            Assert.Equal("1|Impossibile spostare tavolo su se stesso!", ws.spostaTavolo("2", "2", "Giulia", "CASSA1", "0", "0"));
         }
     }
 }

@@ -8,7 +8,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void RoomStatusOrdersTablesByIdOrByNumber()
         {
-            var fn = new clsFunc();
+            var fn = Ws();
             Assert.Equal(new[] { "10", "2", "1" }, fn.getRoomStatus("1", "0").tables.Select(t => t.TableNumber).ToArray());
             var byNumber = fn.getRoomStatus("1", "1");
             Assert.Equal(new[] { "1", "2", "10" }, byNumber.tables.Select(t => t.TableNumber).ToArray());
@@ -19,7 +19,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void PeopleAreCreatedReadAndDeletedAsTablesOfRoom100()
         {
-            var fn = new clsFunc();
+            var fn = Ws();
             var created = fn.managePeopleEntities(new peopleEntityManagement { requestType = "CREATE" });
             Assert.Equal(0, created.status.ERROR_CODE);
             Assert.Equal("10002", created.peopleDetails.TableNumber);

@@ -29,6 +29,14 @@ namespace zalbeVo.Tests
                 if (!ready)
                 {
                     Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                    AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+                    AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                    // The first HttpContext makes Mono's System.Web read settings from web configuration,
+                    // which outside a web host finds none: the test's own configuration is put back.
+                    var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+                    object settings = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", flags).GetValue(null);
+                    new System.Web.HttpContext(new Request());
+                    typeof(System.Configuration.ConfigurationManager).GetMethod("ChangeConfigurationSystem", flags).Invoke(null, new[] { settings });
                     if (Directory.Exists("testrun")) Directory.Delete("testrun", true);
                     ready = true;
                 }
@@ -53,6 +61,25 @@ namespace zalbeVo.Tests
                 string sql = File.ReadAllText("data/dbCassa.sql") + (File.Exists(rows) ? File.ReadAllText(rows) : string.Empty);
                 using (var command = new SqliteCommand(sql, connection)) command.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>
+        /// The service as its clients reach it, made with the HttpContext of a request from 127.0.0.1,
+        /// which it keeps. The current context is cleared again, so that settings keep coming from the
+        /// test's own configuration (with a context and no web host, Mono's configuration throws).
+        /// </summary>
+        protected static garlalinCashLightCtrl Ws()
+        {
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new Request());
+            return new garlalinCashLightCtrl();
+        }
+
+        /// <summary>A request to the application in the test folder.</summary>
+        private class Request : System.Web.Hosting.SimpleWorkerRequest
+        {
+            public Request() : base("/", AppDomain.CurrentDomain.BaseDirectory, "garlalinCashLightCtrl.asmx", "", new StringWriter()) { }
+
+            public override string MapPath(string path) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('~', '/'));
         }
 
         /// <summary>Changes one setting of the test run's copy of Cassa.exe.config.</summary>
