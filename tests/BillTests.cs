@@ -12,6 +12,18 @@ namespace zalbeVo.Tests
             new clsConti().chiusuraConto(Conto, "2", "24,00", "01", descTipoConto, idTipoConto, "", "Mario", "Rossi", "", "", "", "", "", "", "CASSA1", 0, 0, 0, 24m);
 
         [Fact]
+        public void ClosingThroughTheServiceIsRefusedWithoutALicence()
+        {
+            var ws = Ws();
+            Assert.Equal("1|Software non Attivo!", ws.chiudiConto(Conto, "2", "24,00", "01", "SCONTRINO", "1", "", "", "", "", "", "", "", "", "", "CASSA1", 0, 0, 0, 24m, "1"));
+            Assert.Equal("Software non attivo", ws.chiudiConto_v2(Conto, "2", "24,00", "01", "SCONTRINO", "1", "", "", "", "", "", "", "", "", "", "CASSA1", 0, 0, 0, 24m, "1").executionStatus.ERROR_DESCRIPTION);
+            var v3 = ws.chiudiConto_v3(new billDetails { CODCONTO = Conto, header = new billHeader { codCassa = "", nTavolo = "2" } }, new customer(), "1");
+            Assert.Equal(-1, v3.executionStatus.ERROR_CODE);
+            Assert.Equal(3L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP"));
+            Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TABMOVIMENTI WHERE CODCONTO='" + Conto + "'"));
+        }
+
+        [Fact]
         public void ClosingABillMovesItToTheBooksFreesTheTableAndPrintsTheReceipt()
         {
             Assert.Equal("0|Generazione Terminata SCONTRINO", Chiudi("1", "SCONTRINO"));
@@ -56,11 +68,12 @@ namespace zalbeVo.Tests
         public void BillViewReadsTheMainOrTheHistoryDatabase()
         {
             Chiudi("2", "CONTO");
-            var conti = new clsConti();
-            string main = conti.getBillView(Conto, "0", "it");
+            var ws = Ws();
+            string key = "YOUR_CENTRAL_MANAGER_API_KEY".GetHashCode().ToString();
+            string main = ws.getBillView(Conto, "0", "it", key);
             Assert.StartsWith("0|", main);
             Assert.Contains("Pizza Margherita", main);
-            string history = conti.getBillView("02022024100000000", "1", "it");
+            string history = ws.getBillView("02022024100000000", "1", "it", key);
             Assert.StartsWith("0|", history);
             Assert.Contains("Caffe espresso", history);
             Assert.Contains("12,50", history);
@@ -69,7 +82,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void RestoringAClosedBillPutsItBackOnItsTable()
         {
-            string restored = new clsConti().ripristinaConto("02022024100000000", "2");
+            string restored = Ws().restoreOrder("02022024100000000", "2");
             Assert.StartsWith("0|Conto Ripristinato|5", restored);
             string file = "testrun/dbCassaStorico.mdb";
             Assert.Equal(2L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP WHERE NTAVOLO='5'", file));
@@ -80,7 +93,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void ReservationsAreInsertedReadUpdatedAndDeleted()
         {
-            var fn = new clsFunc();
+            var fn = Ws();
             var inserted = fn.manageReservation("", "10", "21.00", "15/12/2026", "Sig. Blu", "", "333", "", "01", "blu@example.it", "INSERT").Tables[0];
             Assert.Equal("0", inserted.Rows[0][13]);
             Assert.Equal("Sig. Blu", inserted.Rows[0]["RESERVATION_GUEST"]);

@@ -8,20 +8,21 @@ namespace zalbeVo.Tests
         [Fact]
         public void MenuHasTheCategoriesInTheirOrderWithTheirItemsAndPrices()
         {
-            var menu = new clsFunc().getMenu();
+            var menu = Ws().getMenu();
             Assert.Equal(0, menu.ExecutionStatus.ERROR_CODE);
             Assert.Equal(new[] { "Bevande", "Pizze", "Servizio" }, menu.categories.Select(c => c.description).ToArray());
             var pizza = menu.categories[1].items.Single();
             Assert.Equal("Pizza Margherita", pizza.description);
             Assert.Equal(new[] { 8.5m, 9m, 9.5m, 10m }, new[] { pizza.price, pizza.price2, pizza.price3, pizza.price4 });
             Assert.Equal(new[] { "2", "3" }, menu.categories[0].items.Select(i => i.code).ToArray());
-            Assert.Equal(4, new clsFunc().getMenuItems().Count);
+            Assert.Equal(4, Ws().getMenuItems("YOUR_ORDERS_API_KEY").Count);
+            Assert.Empty(Ws().getMenuItemsCached("wrong"));
         }
 
         [Fact]
         public void VariantsComeGroupedByTheirCategory()
         {
-            var variation = new clsFunc().getMenuVariation();
+            var variation = Ws().getMenuVariation();
             Assert.Equal(new[] { "A", "T" }, variation.categories.Select(c => c.code).ToArray());
             Assert.Equal(new[] { "con bufala", "doppia mozzarella" }, variation.categories[0].variants.Select(v => v.description).ToArray());
             Assert.Equal(0.5m, variation.categories[0].variants[0].price);
@@ -30,11 +31,15 @@ namespace zalbeVo.Tests
         [Fact]
         public void ItemColoursAndDesignRowsAreReadAndWritten()
         {
-            var fn = new clsFunc();
-            Assert.Equal(new[] { "1:#FF0000", "2:#00FF00" }, fn.getBackgroundItemColor().Select(c => c.itemCode + ":" + c.color).ToArray());
-            string[] design = { "#000000", "Arial", "12", "1", "0", "C", "", "", "", "", "100", "50", "0", "0", "1", "1", "14/12/2026" };
-            Assert.StartsWith("0|", fn.managingItemDesign("2", "#EEEEEE", design[0], design[1], design[2], design[3], design[4], design[5], design[6], design[7], design[8], design[9], design[10], design[11], design[12], design[13], design[14], design[15], design[16]));
-            Assert.StartsWith("0|", fn.managingItemDesign("1", "#111111", design[0], design[1], design[2], design[3], design[4], design[5], design[6], design[7], design[8], design[9], design[10], design[11], design[12], design[13], design[14], design[15], design[16]));
+            var ws = Ws();
+            Assert.Equal(new[] { "1:#FF0000", "2:#00FF00" }, ws.getBackgroundItemColor().Select(c => c.itemCode + ":" + c.color).ToArray());
+            Assert.Equal(2, ws.getColori().Tables[0].Rows.Count);
+            Assert.Equal("R", ws.getArticoloColore().Tables[0].Rows[0]["COD_COLORE"]);
+            Assert.Equal("G", ws.getTestoArticoloColore().Tables[0].Rows[0]["COD_COLORE"]);
+            var design = ws.getTabItemStyle();
+            design.Tables[0].Rows[0]["BG_COLOR"] = "#EEEEEE";
+            design.Tables[0].Rows.Add("1", "#111111", "#000000", "Arial", "12", "1", "0", "C", "", "", "", "", "100", "50", "0", "0", "1", "1", "14/12/2026");
+            Assert.Equal("0|Design articolo 1 aggiornato", ws.manageItemDesign(design));
             Assert.Equal("#EEEEEE", Scalar("SELECT BG_COLOR FROM TAB_ITEM_DESIGN WHERE COD_ARTICOLO='2'"));
             Assert.Equal("Arial", Scalar("SELECT FONT_NAME FROM TAB_ITEM_DESIGN WHERE COD_ARTICOLO='1'"));
             Assert.Equal(2L, Scalar("SELECT COUNT(1) FROM TAB_ITEM_DESIGN"));
@@ -43,7 +48,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void RechargeItemIsTheItemNamedInTheSettingsRow()
         {
-            var item = new clsFunc().GetRechargeItem();
+            var item = Ws().GetRechargeItem();
             Assert.Equal(0, item.Result.Code);
             Assert.Equal("Caffe espresso", item.description);
             Assert.Equal(1.2m, item.price);
@@ -52,12 +57,12 @@ namespace zalbeVo.Tests
         [Fact]
         public void PromotionsApplyByTillOperatorAmountAndBill()
         {
-            var fn = new clsFunc();
-            var promos = fn.getPromo("CASSA1", "01", "24,00", "01012024120000000");
+            var fn = Ws();
+            var promos = fn.getPromos("CASSA1", "01", "24,00", "01012024120000000");
             Assert.Equal(new[] { "P1", "P3" }, promos.Select(p => p.code).ToArray());
             Assert.All(promos, p => Assert.Equal(2, p.promo_count));
-            Assert.Equal(new[] { "P3" }, fn.getPromo("CASSA1", "01", "10", "01012024120000000").Select(p => p.code).ToArray());
-            Assert.Empty(fn.getPromo("CASSA1", "02", "10", "X"));
+            Assert.Equal(new[] { "P3" }, fn.getPromos("CASSA1", "01", "10", "01012024120000000").Select(p => p.code).ToArray());
+            Assert.Empty(fn.getPromos("CASSA1", "02", "10", "X"));
         }
     }
 }

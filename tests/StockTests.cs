@@ -8,7 +8,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void ItemStockCarriesItsRecipeIngredientsAndHowManyMoreTheyAllow()
         {
-            var stock = new clsFunc().getItemStockWarehouse("1");
+            var stock = Ws().getItemStockWarehouse("1");
             Assert.Equal(20, stock.item.itemStock);
             Assert.Equal(5, stock.item.itemMinimumStock);
             var mozzarella = stock.item.ingredients.Single(i => i.code == "MOZ");
@@ -21,7 +21,7 @@ namespace zalbeVo.Tests
         [Fact]
         public void ItemWithoutStockManagementOrUnknownAnswersMinusOne()
         {
-            var fn = new clsFunc();
+            var fn = Ws();
             var birra = fn.getItemStockWarehouse("2");
             Assert.Equal(new[] { -1, -1 }, new[] { birra.item.itemStock, birra.item.itemMinimumStock });
             Assert.Empty(birra.item.ingredients);
@@ -34,10 +34,11 @@ namespace zalbeVo.Tests
         [Fact]
         public void CategoryStockAndIngredientsList()
         {
-            var fn = new clsFunc();
+            var fn = Ws();
             Assert.Equal(new[] { "2", "3" }, fn.getItemsStockWarehouse("2").Select(s => s.item.itemCode).ToArray());
             Assert.Equal(4, fn.getItemsStockWarehouse("").Count);
-            var ingredients = fn.getIngredientsWarehouse();
+            Assert.Equal(1, fn.getIngredientsWarehouse("wrong").status.ERROR_CODE);
+            var ingredients = fn.getIngredientsWarehouse("YOUR_INGREDIENTS_API_KEY");
             Assert.Equal(new[] { "MOZ", "POM" }, ingredients.ingredients.Select(i => i.code).ToArray());
             Assert.Equal(1m, ingredients.ingredients[0].ingredientMinimumStock);
         }
