@@ -11,11 +11,12 @@ namespace zalbeVo.Tests
             var menu = Ws().getMenu();
             Assert.Equal(0, menu.ExecutionStatus.ERROR_CODE);
             Assert.Equal(new[] { "Bevande", "Pizze", "Servizio" }, menu.categories.Select(c => c.description).ToArray());
-            var pizza = menu.categories[1].items.Single();
+            var pizza = menu.categories[1].items.First();
+            Assert.Equal(new[] { "1", "5" }, menu.categories[1].items.Select(i => i.code).ToArray());
             Assert.Equal("Pizza Margherita", pizza.description);
             Assert.Equal(new[] { 8.5m, 9m, 9.5m, 10m }, new[] { pizza.price, pizza.price2, pizza.price3, pizza.price4 });
             Assert.Equal(new[] { "2", "3" }, menu.categories[0].items.Select(i => i.code).ToArray());
-            Assert.Equal(4, Ws().getMenuItems("YOUR_ORDERS_API_KEY").Count);
+            Assert.Equal(5, Ws().getMenuItems("YOUR_ORDERS_API_KEY").Count);
             Assert.Empty(Ws().getMenuItemsCached("wrong"));
         }
 

@@ -36,7 +36,7 @@ namespace zalbeVo.Tests
         {
             var fn = Ws();
             Assert.Equal(new[] { "2", "3" }, fn.getItemsStockWarehouse("2").Select(s => s.item.itemCode).ToArray());
-            Assert.Equal(4, fn.getItemsStockWarehouse("").Count);
+            Assert.Equal(5, fn.getItemsStockWarehouse("").Count);
             Assert.Equal(1, fn.getIngredientsWarehouse("wrong").status.ERROR_CODE);
             var ingredients = fn.getIngredientsWarehouse("YOUR_INGREDIENTS_API_KEY");
             Assert.Equal(new[] { "MOZ", "POM" }, ingredients.ingredients.Select(i => i.code).ToArray());

@@ -90,7 +90,7 @@ namespace zalbeVo.Tests
             config.Save();
         }
 
-        /// <summary>One value read straight from the main (or history) database.</summary>
+        /// <summary>One value read (or a statement run) straight on the main (or history) database.</summary>
         protected static object Scalar(string sql, string file = "testrun/dbCassa.mdb")
         {
             using (var connection = new SqliteConnection("Data Source=" + file + ";Version=3;"))
@@ -99,7 +99,7 @@ namespace zalbeVo.Tests
                 using (var command = new SqliteCommand(sql, connection))
                 using (var reader = command.ExecuteReader())
                 {
-                    reader.Read();
+                    if (reader.FieldCount == 0 || !reader.Read()) return null;
                     object value = reader.GetValue(0);
                     return value is float ? reader.GetDouble(0) : value;
                 }
