@@ -1,7 +1,5 @@
 using System;
 using System.Configuration;
-using System.Data;
-using System.Data.OleDb;
 using System.IO;
 
 namespace zalbeVo
@@ -42,35 +40,17 @@ namespace zalbeVo
         public roomStatus getRoomStatus(string numeroSala, string orderBy)
         {
             roomStatus output = new roomStatus();
-            OleDbConnection cn = new OleDbConnection();
             try
             {
                 logger(3, "Stato tavoli sala " + numeroSala + " ordinamento " + orderBy);
-                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
-                cn.Open();
-                OleDbCommand cmd = new OleDbCommand("SELECT NUMERO,DESCRIZIONE,VALORE,STATO,CODICECONTO,UTILIZZATO FROM TABTAVOLI WHERE CATEGORIA=? ORDER BY " + (orderBy == "1" ? "VAL(NUMERO)" : "ID"), cn);
-                cmd.Parameters.AddWithValue("?", numeroSala ?? string.Empty);
-                logger(4, cmd.CommandText);
-                OleDbDataReader r = cmd.ExecuteReader();
-                while (r.Read())
+                leggiRighe(1, "SELECT NUMERO,DESCRIZIONE,VALORE,STATO,CODICECONTO,UTILIZZATO FROM TABTAVOLI WHERE CATEGORIA=? ORDER BY " + (orderBy == "1" ? "VAL(NUMERO)" : "ID"), r => output.tables.Add(new roomTable
                 {
-                    output.tables.Add(new roomTable
-                    {
-                        TableNumber = r[0].ToString(),
-                        Description = r[1].ToString(),
-                        Amount = r[2].ToString().Trim() == string.Empty ? 0 : decimal.Parse(r[2].ToString()),
-                        Status = r[3].ToString(),
-                        BillCode = r[4].ToString(),
-                        Used = r[5].ToString()
-                    });
-                }
-                r.Close();
-                cn.Close();
+                    TableNumber = r[0].ToString(), Description = r[1].ToString(), Amount = numero(r[2]), Status = r[3].ToString(), BillCode = r[4].ToString(), Used = r[5].ToString()
+                }), numeroSala);
                 output.status = new executionStatus { ERROR_CODE = 0, ERROR_DESCRIPTION = output.tables.Count + " tavoli" };
             }
             catch (Exception ex)
             {
-                if (cn.State != ConnectionState.Closed) cn.Close();
                 logger(1, ex.Message);
                 logger(3, ex.StackTrace);
                 output.status = new executionStatus { ERROR_CODE = 1, ERROR_DESCRIPTION = ex.Message };

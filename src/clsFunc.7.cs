@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
-using System.Data.OleDb;
 using System.IO;
+using System.Linq;
 using garlalinClassLib;
 
 namespace zalbeVo
@@ -17,15 +17,10 @@ namespace zalbeVo
         /// </summary>
         public string intestazioneStampe(string tipoIntestazione)
         {
-            OleDbConnection cn = new OleDbConnection();
+            List<string> righe = new List<string>();
             try
             {
-                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
-                cn.Open();
-                OleDbCommand cmd = new OleDbCommand("SELECT VALORE,VALORE1,VALORE2,VALORE3 FROM TABEXTRA WHERE TIPO='INTESTAZIONE'", cn);
-                OleDbDataReader r = cmd.ExecuteReader();
-                List<string> righe = new List<string>();
-                while (r.Read())
+                leggiRighe(1, "SELECT VALORE,VALORE1,VALORE2,VALORE3 FROM TABEXTRA WHERE TIPO='INTESTAZIONE'", r =>
                 {
                     for (int i = 0; i < 4; i++)
                     {
@@ -33,38 +28,26 @@ namespace zalbeVo
                         string riga = (i == 3 ? "P.IVA " : "") + r[i].ToString();
                         righe.Add(i == 0 && tipoIntestazione == "1" ? "\u001B!" + (char)16 + riga + "\u001B!" + (char)0 : riga);
                     }
-                }
-                r.Close();
-                cn.Close();
-                return string.Join("\n", righe);
+                });
             }
             catch (Exception ex)
             {
-                if (cn.State != ConnectionState.Closed) cn.Close();
                 logger(1, ex.Message);
-                return string.Empty;
             }
+            return string.Join("\n", righe);
         }
 
         /// <summary>The table-type label of a room (t_r_sale → t_t_sale.TIPO), "Tavolo" in the till's language when the room has none.</summary>
         public string getTableTypeFromCodSala(string codSala)
         {
-            OleDbConnection cn = new OleDbConnection();
+            string tipo = string.Empty;
             try
             {
-                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
-                cn.Open();
-                OleDbCommand cmd = new OleDbCommand("SELECT c.TIPO FROM T_R_SALE b INNER JOIN T_T_SALE c ON b.C_TYPE = c.COD WHERE b.C_SALA = VAL(?)", cn);
-                cmd.Parameters.AddWithValue("?", codSala ?? string.Empty);
-                OleDbDataReader r = cmd.ExecuteReader();
-                string tipo = r.Read() ? r[0].ToString() : string.Empty;
-                r.Close();
-                cn.Close();
+                leggiRighe(1, "SELECT c.TIPO FROM T_R_SALE b INNER JOIN T_T_SALE c ON b.C_TYPE = c.COD WHERE b.C_SALA = VAL(?)", r => tipo = r[0].ToString(), codSala);
                 if (tipo.Trim() != string.Empty) return tipo;
             }
             catch (Exception ex)
             {
-                if (cn.State != ConnectionState.Closed) cn.Close();
                 logger(1, ex.Message);
             }
             Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
@@ -79,21 +62,12 @@ namespace zalbeVo
         public void creaCopiaComanda(string codStampante, string pathFileComanda, string nConto, string codSala)
         {
             if (!File.Exists(pathFileComanda)) return;
-            OleDbConnection cn = new OleDbConnection();
-            cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
-            cn.Open();
-            OleDbCommand cmd = new OleDbCommand("SELECT COD_PRN_DEST FROM TAB_MAP_PRN WHERE MAP_TYPE='1' AND COD_FILTER=? AND MAP_FILTER=?", cn);
-            cmd.Parameters.AddWithValue("?", codSala ?? string.Empty);
-            cmd.Parameters.AddWithValue("?", codStampante);
-            OleDbDataReader r = cmd.ExecuteReader();
-            while (r.Read())
+            leggiRighe(1, "SELECT COD_PRN_DEST FROM TAB_MAP_PRN WHERE MAP_TYPE='1' AND COD_FILTER=? AND MAP_FILTER=?", r =>
             {
                 string copia = Path.Combine(Path.GetDirectoryName(pathFileComanda), "TABLET_PRINT_" + nConto + "_" + codStampante + ".P0" + r[0].ToString());
                 logger(3, "Copia comanda stampante " + codStampante + " su stampante " + r[0].ToString() + ": " + copia);
                 File.Copy(pathFileComanda, copia, true);
-            }
-            r.Close();
-            cn.Close();
+            }, codSala, codStampante);
         }
 
         /// <summary>
@@ -107,45 +81,24 @@ namespace zalbeVo
             DataTable dt = ds.Tables.Add("reservation");
             foreach (string col in new[] { "ORDER_NUM", "TABLE_NUM", "RESERVATION_TIME", "RESERVATION_DAY", "RESERVATION_GUEST", "RESERVATION_ADDRESS", "RESERVATION_MOBILE", "RESERVATION_NOTE", "CREATOR_OWNER", "RESERVATION_MAIL", "RESERVATION_STATUS", "TIMESTAMP_CREATION", "TIMESTAMP_UPDATE", "RESULT_CODE", "RESULT_DESCRIPTION" })
                 dt.Columns.Add(col, typeof(string));
-            OleDbConnection cn = new OleDbConnection();
             try
             {
                 logger(3, "Prenotazione " + reservationAction + " tavolo " + tableNum);
-                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
-                cn.Open();
                 string adesso = DateTime.Now.ToString("dd/MM/yyyy HH.mm.ss");
-                string[] valori = { orderNum, reservationTime, reservationDate, reservationName, reservationAddress, reservationPhone, reservationNotes, reservationOwner, reservationMail };
-                OleDbCommand cmd = null;
-                if (reservationAction == "INSERT")
-                    cmd = new OleDbCommand("INSERT INTO TAB_RESERVATIONS (ORDER_NUM,RESERVATION_TIME,RESERVATION_DAY,RESERVATION_GUEST,RESERVATION_ADDRESS,RESERVATION_MOBILE,RESERVATION_NOTE,CREATOR_OWNER,RESERVATION_MAIL,TIMESTAMP_CREATION,TIMESTAMP_UPDATE,RESERVATION_STATUS,TABLE_NUM) VALUES(?,?,?,?,?,?,?,?,?,?,?,'ATTIVA',?)", cn);
-                if (reservationAction == "UPDATE")
-                    cmd = new OleDbCommand("UPDATE TAB_RESERVATIONS SET ORDER_NUM=?,RESERVATION_TIME=?,RESERVATION_DAY=?,RESERVATION_GUEST=?,RESERVATION_ADDRESS=?,RESERVATION_MOBILE=?,RESERVATION_NOTE=?,CREATOR_OWNER=?,RESERVATION_MAIL=?,TIMESTAMP_UPDATE=? WHERE TABLE_NUM=?", cn);
-                if (cmd != null)
-                {
-                    foreach (string valore in valori) cmd.Parameters.AddWithValue("?", valore ?? string.Empty);
-                    if (reservationAction == "INSERT") cmd.Parameters.AddWithValue("?", adesso);
-                    cmd.Parameters.AddWithValue("?", adesso);
-                }
-                if (reservationAction == "DELETE")
-                    cmd = new OleDbCommand("DELETE FROM TAB_RESERVATIONS WHERE TABLE_NUM=?", cn);
+                object[] valori = { orderNum, reservationTime, reservationDate, reservationName, reservationAddress, reservationPhone, reservationNotes, reservationOwner, reservationMail, adesso, adesso, tableNum };
                 string esito = "Prenotazioni lette";
-                if (cmd != null)
-                {
-                    cmd.Parameters.AddWithValue("?", tableNum ?? string.Empty);
-                    logger(4, cmd.CommandText);
-                    esito = "Prenotazione " + reservationAction + ": " + cmd.ExecuteNonQuery() + " righe";
-                }
-                OleDbCommand sel = new OleDbCommand("SELECT ORDER_NUM,TABLE_NUM,RESERVATION_TIME,RESERVATION_DAY,RESERVATION_GUEST,RESERVATION_ADDRESS,RESERVATION_MOBILE,RESERVATION_NOTE,CREATOR_OWNER,RESERVATION_MAIL,RESERVATION_STATUS,TIMESTAMP_CREATION,TIMESTAMP_UPDATE FROM TAB_RESERVATIONS WHERE TABLE_NUM=? ORDER BY ID", cn);
-                sel.Parameters.AddWithValue("?", tableNum ?? string.Empty);
-                OleDbDataReader r = sel.ExecuteReader();
-                while (r.Read())
+                if (reservationAction == "INSERT")
+                    esito = "Prenotazione INSERT: " + eseguiComando("INSERT INTO TAB_RESERVATIONS (ORDER_NUM,RESERVATION_TIME,RESERVATION_DAY,RESERVATION_GUEST,RESERVATION_ADDRESS,RESERVATION_MOBILE,RESERVATION_NOTE,CREATOR_OWNER,RESERVATION_MAIL,TIMESTAMP_CREATION,TIMESTAMP_UPDATE,RESERVATION_STATUS,TABLE_NUM) VALUES(?,?,?,?,?,?,?,?,?,?,?,'ATTIVA',?)", valori) + " righe";
+                if (reservationAction == "UPDATE")
+                    esito = "Prenotazione UPDATE: " + eseguiComando("UPDATE TAB_RESERVATIONS SET ORDER_NUM=?,RESERVATION_TIME=?,RESERVATION_DAY=?,RESERVATION_GUEST=?,RESERVATION_ADDRESS=?,RESERVATION_MOBILE=?,RESERVATION_NOTE=?,CREATOR_OWNER=?,RESERVATION_MAIL=?,TIMESTAMP_UPDATE=? WHERE TABLE_NUM=?", valori.Where((v, i) => i != 9).ToArray()) + " righe";
+                if (reservationAction == "DELETE")
+                    esito = "Prenotazione DELETE: " + eseguiComando("DELETE FROM TAB_RESERVATIONS WHERE TABLE_NUM=?", tableNum) + " righe";
+                leggiRighe(1, "SELECT ORDER_NUM,TABLE_NUM,RESERVATION_TIME,RESERVATION_DAY,RESERVATION_GUEST,RESERVATION_ADDRESS,RESERVATION_MOBILE,RESERVATION_NOTE,CREATOR_OWNER,RESERVATION_MAIL,RESERVATION_STATUS,TIMESTAMP_CREATION,TIMESTAMP_UPDATE FROM TAB_RESERVATIONS WHERE TABLE_NUM=? ORDER BY ID", r =>
                 {
                     DataRow dr = dt.NewRow();
                     for (int i = 0; i < 13; i++) dr[i] = r[i].ToString();
                     dt.Rows.Add(dr);
-                }
-                r.Close();
-                cn.Close();
+                }, tableNum);
                 if (dt.Rows.Count == 0) dt.Rows.Add(dt.NewRow());
                 foreach (DataRow dr in dt.Rows)
                 {
@@ -155,7 +108,6 @@ namespace zalbeVo
             }
             catch (Exception ex)
             {
-                if (cn.State != ConnectionState.Closed) cn.Close();
                 logger(1, ex.Message);
                 logger(3, ex.StackTrace);
                 dt.Rows.Clear();
