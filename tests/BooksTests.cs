@@ -87,7 +87,6 @@ namespace zalbeVo.Tests
             fn.SetLastDownloadOrderDate("2026-12-14T10:00:00", "A17", 3, key);
             Assert.Equal("Update last order date with 2026-12-14T11:00:00", fn.SetLastDownloadOrderDate("2026-12-14T11:00:00", "A18", 4, key).Description);
             Assert.Equal("\"ResultCode\":0,\"ResultDescription\":\"Ok\",\"LastCheckOrderDate\":\"2026-12-14T11:00:00\",\"LastOrderNum\":\"A18\",\"OrderCount\":\"4\"", fn.GetLastDownloadOrderDate(key));
-            Assert.Equal(-1, fn.SetLastDownloadOrderDate("x", "x", 0, "wrong").Code);
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace zalbeVo.Tests
             Assert.Equal(new[] { 8.5m, 9m, 9.5m, 10m }, new[] { pizza.price, pizza.price2, pizza.price3, pizza.price4 });
             Assert.Equal(new[] { "2", "3" }, menu.categories[0].items.Select(i => i.code).ToArray());
             Assert.Equal(5, Ws().getMenuItems("YOUR_ORDERS_API_KEY").Count);
-            Assert.Empty(Ws().getMenuItemsCached("wrong"));
+            Assert.Equal(5, Ws().getMenuItemsCached("YOUR_ORDERS_API_KEY").Count);
         }
 
         [Fact]

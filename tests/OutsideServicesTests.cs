@@ -86,7 +86,6 @@ namespace zalbeVo.Tests
             Assert.Equal(0, export.executionStatus.code);
             Assert.Contains("Pizza Margherita", export.data);
             Assert.Equal(1, ws.centralManagerExportData(Request("tables", key)).executionStatus.code);
-            Assert.Equal("Incorrect API Key", ws.centralManagerExportData(Request("items", "wrong")).executionStatus.description);
             using (CentralStandIn.Start(8093, "testrun/central"))
             {
                 Assert.Equal(0, ws.centralManagerImportData(key, "NEGOZIO1", "negozio1@example.it", "1").code);

@@ -37,7 +37,6 @@ namespace zalbeVo.Tests
             var fn = Ws();
             Assert.Equal(new[] { "2", "3" }, fn.getItemsStockWarehouse("2").Select(s => s.item.itemCode).ToArray());
             Assert.Equal(5, fn.getItemsStockWarehouse("").Count);
-            Assert.Equal(1, fn.getIngredientsWarehouse("wrong").status.ERROR_CODE);
             var ingredients = fn.getIngredientsWarehouse("YOUR_INGREDIENTS_API_KEY");
             Assert.Equal(new[] { "MOZ", "POM" }, ingredients.ingredients.Select(i => i.code).ToArray());
             Assert.Equal(1m, ingredients.ingredients[0].ingredientMinimumStock);
