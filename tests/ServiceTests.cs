@@ -159,6 +159,11 @@ namespace zalbeVo.Tests
             Assert.Contains("Pizza Margherita", preconto);
             Assert.Equal("PRECONTO", Scalar("SELECT STATO FROM TABTAVOLI WHERE NUMERO='2'"));
             Assert.Equal("0|No Rows To Print", ws.stampaPreconto("Giulia", "1", Conto));
+            SetCassa("UsaStampanteExtra", "0");
+            SetCassa("tipoReg", "ZIP");
+            Assert.Equal("0|Preconto Creato", ws.stampaPreconto("Giulia", "2", Conto));
+            Assert.Contains("Pizza Margherita", File.ReadAllText("print/scontrini/scontrino.txt"));
+            Assert.False(File.Exists("PRECONTO_T_2.txt"));
         }
 
         [Fact]
