@@ -50,8 +50,7 @@ namespace zalbeVo
             {
                 logger(1, ex.Message);
             }
-            Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
-            return new clsLanguage().getStringDescription("stp.descTavolo", fileConfig.AppSettings.Settings["appLang"].Value.ToString());
+            return new clsLanguage().getStringDescription("stp.descTavolo", configurazioneCassa().AppSettings.Settings["appLang"].Value.ToString());
         }
 
         /// <summary>

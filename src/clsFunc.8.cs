@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Data;
 using System.Data.OleDb;
 using System.Linq;
 
@@ -9,44 +8,30 @@ namespace zalbeVo
 {
     public partial class clsFunc
     {
+        /// <summary>A command on the open connection cn to database db (1 main, 2 history) with its "?" parameters.</summary>
+        private OleDbCommand comando(OleDbConnection cn, int db, string sql, object[] parametri)
+        {
+            cn.ConnectionString = ConfigurationManager.ConnectionStrings[db].ToString();
+            cn.Open();
+            OleDbCommand cmd = new OleDbCommand(sql, cn);
+            foreach (object p in parametri) cmd.Parameters.AddWithValue("?", p ?? string.Empty);
+            logger(4, cmd.CommandText);
+            return cmd;
+        }
+
         /// <summary>Runs a query on database db (1 main, 2 history) and hands each row to read.</summary>
         private void leggiRighe(int db, string sql, Action<OleDbDataReader> read, params object[] parametri)
         {
-            OleDbConnection cn = new OleDbConnection();
-            try
-            {
-                cn.ConnectionString = ConfigurationManager.ConnectionStrings[db].ToString();
-                cn.Open();
-                OleDbCommand cmd = new OleDbCommand(sql, cn);
-                foreach (object p in parametri) cmd.Parameters.AddWithValue("?", p ?? string.Empty);
-                logger(4, cmd.CommandText);
-                OleDbDataReader r = cmd.ExecuteReader();
+            using (OleDbConnection cn = new OleDbConnection())
+            using (OleDbDataReader r = comando(cn, db, sql, parametri).ExecuteReader())
                 while (r.Read()) read(r);
-                r.Close();
-            }
-            finally
-            {
-                if (cn.State != ConnectionState.Closed) cn.Close();
-            }
         }
 
         /// <summary>Runs a statement on the main database and answers the rows it touched.</summary>
         private int eseguiComando(string sql, params object[] parametri)
         {
-            OleDbConnection cn = new OleDbConnection();
-            try
-            {
-                cn.ConnectionString = ConfigurationManager.ConnectionStrings[1].ToString();
-                cn.Open();
-                OleDbCommand cmd = new OleDbCommand(sql, cn);
-                foreach (object p in parametri) cmd.Parameters.AddWithValue("?", p ?? string.Empty);
-                logger(4, cmd.CommandText);
-                return cmd.ExecuteNonQuery();
-            }
-            finally
-            {
-                if (cn.State != ConnectionState.Closed) cn.Close();
-            }
+            using (OleDbConnection cn = new OleDbConnection())
+                return comando(cn, 1, sql, parametri).ExecuteNonQuery();
         }
 
         private static decimal numero(object valore)

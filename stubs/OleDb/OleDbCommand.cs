@@ -65,7 +65,7 @@ namespace System.Data.OleDb
         {
             using (var command = Build())
             using (var reader = command.ExecuteReader())
-                return new OleDbDataReader(reader, CommandText, Connection.Inner);
+                return new OleDbDataReader(reader, CommandText, (behavior & CommandBehavior.KeyInfo) != 0 ? Connection.Inner : null);
         }
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return ExecuteReader(behavior); }

@@ -94,12 +94,15 @@ namespace System.Data.OleDb
             return typeof(string);
         }
 
-        /// <summary>The schema AddWithKey reads: a key only for the primary key of a single-table query.</summary>
+        /// <summary>
+        /// The schema a DataAdapter reads: with key information (connection given, as AddWithKey asks),
+        /// a key only for the primary key of a single-table query.
+        /// </summary>
         private DataTable BuildSchema(string sql, SqliteConnection connection)
         {
             string keyColumn = null;
             Match single = SingleTable.Match(sql ?? string.Empty);
-            if (single.Success && !NotSingleTable.IsMatch(sql))
+            if (connection != null && single.Success && !NotSingleTable.IsMatch(sql))
             {
                 var keys = new List<string>();
                 using (var pragma = new SqliteCommand("PRAGMA table_info(" + single.Groups[1].Value + ")", connection))
