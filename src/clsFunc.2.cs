@@ -72,6 +72,8 @@ namespace zalbeVo
 						customer7.piva = data2.piva;
 						customer customer8 = customer;
 						customer8.cfisc = data2.cfisc;
+						customer customer9 = customer;
+						customer9.tel = data2.tel;
 						customer customer10 = customer;
 						customer10.mail = data2.mail;
 						customer customer11 = customer;

@@ -75,6 +75,7 @@ AND " + codCondition + " = @0";
                           societa = custFind.societa,
                           piva = custFind.piva,
                           cfisc = custFind.cfisc,
+                          tel = custFind.tel,
                           mail = custFind.mail,
                           fax = custFind.fax,
                           valore = custFind.valore,

@@ -178,7 +178,7 @@ namespace zalbeVo
                 "AND (COD_ARTICOLO='' OR COD_ARTICOLO IN (SELECT CODART FROM TABCONTITEMP WHERE CODCONTO=?)) ORDER BY COD_PROMO", r => promos.Add(new promo
             {
                 code = r[0].ToString(), description = r[1].ToString(), discountPercent = numero(r[2]), minimumAmount = numero(r[3]), STATUS_CODE = 0, STATUS_DESCRIPTION = "OK"
-            }), codCassa, codOperatore, value, codConto);
+            }), codCassa, codOperatore, decimal.Parse(value), codConto);
             promos.ForEach(p => p.promo_count = promos.Count);
             return promos;
         }

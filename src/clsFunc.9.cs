@@ -64,8 +64,8 @@ namespace zalbeVo
         public Models.APIs.Statistics.Selling GetSellingFlowData(DateTime timestampStart, DateTime timestampEnd, string db)
         {
             var selling = new Models.APIs.Statistics.Selling();
-            leggiRighe(numeroDb(db), "SELECT CODART,DESCRIZIONE,SUM(QTA),SUM(PREZZOTOTALE) FROM TABCONTI WHERE DATA >= ? AND DATA <= ? GROUP BY CODART,DESCRIZIONE ORDER BY VAL(CODART)", r => selling.items.Add(
-                new Models.APIs.Statistics.SellingItem { itemCode = r[0].ToString(), description = r[1].ToString(), quantity = (int)numero(r[2]), amount = numero(r[3]) }), timestampStart, timestampEnd);
+            leggiRighe(numeroDb(db), "SELECT CODART,DESCRIZIONE,SUM(QTA),SUM(PREZZOTOTALE) FROM TABCONTI WHERE DATA >= ? AND DATA <= ? AND STATOTAVOLO <> ? GROUP BY CODART,DESCRIZIONE ORDER BY VAL(CODART)", r => selling.items.Add(
+                new Models.APIs.Statistics.SellingItem { itemCode = r[0].ToString(), description = r[1].ToString(), quantity = (int)numero(r[2]), amount = numero(r[3]) }), timestampStart, timestampEnd, "RIPRISTINATO");
             selling.Result = new Result { Code = 0, Description = selling.items.Count + " articoli venduti" };
             return selling;
         }
@@ -74,7 +74,7 @@ namespace zalbeVo
         public Models.APIs.Statistics.Cash GetCashFlowData(DateTime timestampStart, DateTime timestampEnd, string db)
         {
             var cash = new Models.APIs.Statistics.Cash();
-            leggiRighe(numeroDb(db), "SELECT SUM(VALCONTANTI),SUM(VALCARTA),SUM(VALBANCOMAT),SUM(VALTICKET),SUM(VALCARD),SUM(IMPORTO),COUNT(1) FROM TABMOVIMENTI WHERE DATA >= ? AND DATA <= ?", r =>
+            leggiRighe(numeroDb(db), "SELECT SUM(VALCONTANTI),SUM(VALCARTA),SUM(VALBANCOMAT),SUM(VALTICKET),SUM(VALCARD),SUM(IMPORTO),COUNT(1) FROM TABMOVIMENTI WHERE DATA >= ? AND DATA <= ? AND TIPO <> ?", r =>
             {
                 cash.cash = numero(r[0]);
                 cash.creditCard = numero(r[1]);
@@ -83,7 +83,7 @@ namespace zalbeVo
                 cash.card = numero(r[4]);
                 cash.total = numero(r[5]);
                 cash.bills = (int)numero(r[6]);
-            }, timestampStart, timestampEnd);
+            }, timestampStart, timestampEnd, "6");
             cash.Result = new Result { Code = 0, Description = cash.bills + " movimenti" };
             return cash;
         }
@@ -166,7 +166,7 @@ namespace zalbeVo
                 STATUS_DESCRIPTION = stato[2],
                 expiryDate = stato[1],
                 keyType = chiave[1],
-                keyId = chiave.Length > 5 ? chiave[4] : string.Empty
+                keyId = chiave.Length > 3 ? chiave[3] : string.Empty
             };
         }
 

@@ -2158,7 +2158,7 @@ WHERE TIPO=?
                 // from codCli 13-<cliente> to codConto effettivo (passato come input) per evitare problemi aggiornamento a posteriori
                 // dell'unione del conto temp in tabconti						
                 fn.logger(4, "Creazione lista codici conto");
-                var uniqueIdConto = ds.Tables[0].Rows.OfType<System.Data.DataRow>().ToList().Select(dr => dr.Field<string>(8)).Distinct();
+                var uniqueIdConto = ds.Tables[0].Rows.OfType<System.Data.DataRow>().ToList().Select(dr => dr.Field<string>(8)).Distinct().ToList();
                 ds.Tables[0].Rows.OfType<DataRow>().ToList().ForEach(r => r["codConto"] = codConto);
 
 
@@ -2848,25 +2848,30 @@ WHERE a.NUMERO=?";
                     if (cArt > 0) {
                         Output = "0|Nuova Giacenza distinta base impostata";
                         usaGestioneQta = true;
+                        gestioneIngredienti = true;
                     }
                     if (cArtoutSafe > 0) {
                         msg = lang.getStringDescription("frmCassa.msg34", appLang).Replace("mVAR1", nomeArtForAlert.ToString()).Replace("mVAR2", qtaFinleForAlert.ToString());
                         Output = "2|" + msg;
                         usaGestioneQta = true;
+                        gestioneIngredienti = true;
                     }
                     if (cArtNoMore > 0) {
                         msg = lang.getStringDescription("frmCassa.msg5", appLang);
                         Output = "3|" + msg;
                         usaGestioneQta = true;
+                        gestioneIngredienti = true;
                     }
                     if (cArtnoAvail > 0) {
                         msg = lang.getStringDescription("frmCassa.msg3", appLang);
                         Output = "1|" + msg;
                         usaGestioneQta = false;
+                        gestioneIngredienti = false;
                     }
                     if (cArtBlock>0) {
                         msg = lang.getStringDescription("frmCassa.msg5", appLang);
                         usaGestioneQta = false;
+                        gestioneIngredienti = false;
                         Output = "1|" + msg;
                     }
 

@@ -48,6 +48,9 @@ namespace zalbeVo.Tests
             Assert.Equal(0, empty.Result.Code);
             Assert.Equal(0m, empty.total);
             Assert.Equal(0, empty.bills);
+            Assert.StartsWith("0|", fn.restoreOrder("11122026210000000", "1"));
+            Assert.Equal(new[] { "1:2:17", "2:2:10", "99:1:2" }, fn.GetSellingFlowData(new DateTime(2026, 12, 10), new DateTime(2026, 12, 12), "1", key).items.Select(i => i.itemCode + ":" + i.quantity + ":" + i.amount).ToArray());
+            Assert.Equal(30m, fn.GetCashFlowData(new DateTime(2026, 12, 10), new DateTime(2026, 12, 12), "1", key).total);
         }
 
         [Fact]
@@ -85,8 +88,8 @@ namespace zalbeVo.Tests
             const string key = "YOUR_ORDERS_API_KEY";
             Assert.Equal("\"ResultCode\":0,\"ResultDescription\":\"Ok\",\"LastCheckOrderDate\":\"\",\"LastOrderNum\":\"\",\"OrderCount\":\"\"", fn.GetLastDownloadOrderDate(key));
             fn.SetLastDownloadOrderDate("2026-12-14T10:00:00", "A17", 3, key);
-            Assert.Equal("Update last order date with 2026-12-14T11:00:00", fn.SetLastDownloadOrderDate("2026-12-14T11:00:00", "A18", 4, key).Description);
-            Assert.Equal("\"ResultCode\":0,\"ResultDescription\":\"Ok\",\"LastCheckOrderDate\":\"2026-12-14T11:00:00\",\"LastOrderNum\":\"A18\",\"OrderCount\":\"4\"", fn.GetLastDownloadOrderDate(key));
+            Assert.Equal("Update last order date with 2026-12-14 11:00:00", fn.SetLastDownloadOrderDate("2026-12-14 11:00:00", "A18", 4, key).Description);
+            Assert.Equal("\"ResultCode\":0,\"ResultDescription\":\"Ok\",\"LastCheckOrderDate\":\"2026-12-14 11:00:00\",\"LastOrderNum\":\"A18\",\"OrderCount\":\"4\"", fn.GetLastDownloadOrderDate(key));
         }
 
         [Fact]
@@ -95,6 +98,7 @@ namespace zalbeVo.Tests
             var licence = Ws().getLicenseDetails();
             Assert.Equal(1, licence.STATUS_CODE);
             Assert.Equal("-1", licence.keyType);
+            Assert.Equal("0", licence.keyId);
         }
 
         [Fact]

@@ -64,6 +64,7 @@ namespace zalbeVo.Tests
             Assert.All(promos, p => Assert.Equal(2, p.promo_count));
             Assert.Equal(new[] { "P3" }, fn.getPromos("CASSA1", "01", "10", "01012024120000000").Select(p => p.code).ToArray());
             Assert.Empty(fn.getPromos("CASSA1", "02", "10", "X"));
+            Assert.Equal(1, fn.getPromos("CASSA1", "02", "abc", "X").Single().STATUS_CODE);
         }
     }
 }

@@ -76,10 +76,13 @@ namespace zalbeVo.Tests
             var ws = Ws();
             Assert.Equal("0|Nuova Giacenza distinta base impostata", ws.gestioneMagazzino("1", "scarico", 2, "Pizza Margherita"));
             Assert.Equal(18L, Scalar("SELECT GIACENZA FROM TABARTICOLI WHERE CODICE=1"));
+            Assert.Equal(2.1d, Scalar("SELECT QTA_MAG FROM TAB_DB_MATERIEPRIME WHERE CODICE='MOZ'"));
+            Assert.Equal(9.8d, Scalar("SELECT QTA_MAG FROM TAB_DB_MATERIEPRIME WHERE CODICE='POM'"));
             Assert.Equal("0|Nuova Giacenza 23", ws.gestioneMagazzino("1", "carico", 5, "Pizza Margherita"));
-            Assert.Equal(3.5d, Scalar("SELECT QTA_MAG FROM TAB_DB_MATERIEPRIME WHERE CODICE='MOZ'"));
+            Assert.Equal(3.1d, Scalar("SELECT QTA_MAG FROM TAB_DB_MATERIEPRIME WHERE CODICE='MOZ'"));
             Assert.Equal("2|Ingrediente Insalata caprese in esaurimento: bastano per 0 pezzi", ws.gestioneMagazzino("5", "scarico", 3, "Insalata caprese"));
             Assert.Equal("1|Disponibilità prodotto insufficiente", ws.gestioneMagazzino("5", "scarico", 4, "Insalata caprese"));
+            Assert.Equal(0.1d, Scalar("SELECT QTA_MAG FROM TAB_DB_MATERIEPRIME WHERE CODICE='MOZ'"));
             Assert.Equal("0|Nessuna gestione magazzino", ws.gestioneMagazzino("2", "scarico", 1, "Birra media"));
         }
 
@@ -135,6 +138,7 @@ namespace zalbeVo.Tests
             var club = ws.getContoClubDetail("1", "99999999999999999").Tables[0];
             Assert.Equal("99999999999999999", club.Rows.Cast<DataRow>().Single()["codConto"]);
             Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP WHERE TIPO='13-1'"));
+            Assert.Equal("99999999999999999", Scalar("SELECT CODCONTO FROM TAB_CONTI_VARIANTI"));
         }
 
         [Fact]
@@ -201,6 +205,8 @@ namespace zalbeVo.Tests
             Assert.Equal("Caffe espresso", ws.getCuDetails("SELECT DESCRIZIONE FROM TABCONTI WHERE CODART='3'", "2", "test").Tables[0].Rows[0][0]);
             Assert.Equal("0|Comando completato su 3 elementi", ws.putCuDetails("UPDATE TABCONTITEMP SET PRINTSTATE='1'", "1", "test"));
             Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP WHERE PRINTSTATE='0'"));
+            var top = ws.getCuDetails("SELECT TOP 1 CODCAM & ' - ' & NOMECAM FROM TABOPERATORI ORDER BY CODCAM DESC", "1", "test").Tables[0];
+            Assert.Equal(new[] { "02 - Marco" }, top.Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray());
         }
     }
 }

@@ -86,6 +86,7 @@ namespace System.Data.OleDb
     internal static class JetSql
     {
         private static readonly Regex Literal = new Regex(@"'(?:[^']|'')*'", RegexOptions.Compiled);
+        private static readonly Regex Top = new Regex(@"^\s*select\s+(top\s+(\d+)\s+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex ItalianNumber = new Regex(@"^-?(\d{1,3}(\.\d{3})+|\d+)(,\d+)?$", RegexOptions.Compiled);
 
         /// <summary>Text such as '0,00', '12,5' or '1.234,50' that Jet read as a number under it-IT.</summary>
@@ -113,6 +114,10 @@ namespace System.Data.OleDb
         {
             var output = new StringBuilder();
             int position = 0, parameter = 0;
+            // SELECT TOP n … is SELECT … LIMIT n for SQLite.
+            Match top = Top.Match(sql);
+            if (top.Success)
+                sql = sql.Remove(top.Groups[1].Index, top.Groups[1].Length).TrimEnd(' ', '\t', '\r', '\n', ';') + " LIMIT " + top.Groups[2].Value;
             foreach (Match literal in Literal.Matches(sql))
             {
                 output.Append(TranslateCode(sql.Substring(position, literal.Index - position), ref parameter));
@@ -127,6 +132,7 @@ namespace System.Data.OleDb
         private static string TranslateCode(string code, ref int parameter)
         {
             code = Regex.Replace(code, @"\bDELETE\s+\*\s+FROM\b", "DELETE FROM", RegexOptions.IgnoreCase);
+            code = code.Replace("&", "||");
             code = Regex.Replace(code, @"\bdate\s*\(\s*\)", "'" + DateTime.Today.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'", RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"#(\d{1,2})[/.-](\d{1,2})[/.-](\d{4})(?:\s+(\d{1,2})[.:](\d{2})(?:[.:](\d{2}))?)?#", m =>
                 string.Format("'{0}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}'", m.Groups[3].Value, int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value),

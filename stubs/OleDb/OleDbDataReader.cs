@@ -80,7 +80,8 @@ namespace System.Data.OleDb
                 if (declared.Contains("DOUBLE") || declared.Contains("FLOAT")) return value;
                 try { return (decimal)(double)value; } catch (OverflowException) { return value; }
             }
-            if (value is string && IsoDate.IsMatch((string)value))
+            // Text is a date only in a column declared DATE/TIME or in a computed one (MAX(DATA), Date()).
+            if (value is string && (declared.Length == 0 || declared.Contains("DATE") || declared.Contains("TIME")) && IsoDate.IsMatch((string)value))
                 return DateTime.ParseExact(((string)value).Substring(0, 19), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             return value;
         }
