@@ -121,6 +121,7 @@ namespace zalbeVo.Tests
             Assert.Equal(25.5d, Scalar("SELECT PREZZOTOTALE FROM TABCONTITEMP WHERE CODART='1'"));
             Assert.Equal("Famiglia Neri", ws.getTblDetail("2").Tables[0].Rows[0]["RESERVATION_GUEST"]);
             var variants = ws.getVariantiConto(Conto, "2");
+            Assert.Equal(new DateTime(2024, 1, 1, 12, 0, 0), variants.Tables[0].Rows[0]["DATA"]);
             Assert.Equal("con bufala", ws.getVariantiArticoloConto(Conto, "M1", "Pizza").Tables[0].Rows[0]["DESCVAR"]);
             variants.Tables[0].Rows[0]["DESCVAR"] = "con bufala DOP";
             Assert.StartsWith("0|", ws.inserisciInTabContiVarianti(Conto, "2", variants));
