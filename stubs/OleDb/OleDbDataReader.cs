@@ -81,7 +81,7 @@ namespace System.Data.OleDb
                 try { return (decimal)(double)value; } catch (OverflowException) { return value; }
             }
             // Text is a date only in a column declared DATE/TIME or in a computed one (MAX(DATA), Date()).
-            if (value is string && (declared.Length == 0 || declared.Contains("DATE") || declared.Contains("TIME")) && IsoDate.IsMatch((string)value))
+            if (value is string && (declared.Length == 0 || DeclaredType(declared) == typeof(DateTime)) && IsoDate.IsMatch((string)value))
                 return DateTime.ParseExact(((string)value).Substring(0, 19), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             return value;
         }
