@@ -235,12 +235,16 @@ namespace zalbeVo
             }
         }
 
+        private static readonly object syncContatore = new object();
+
         private string leggiProssimoNumConto(string descTipoConto, string idTipoConto)
         {
             clsFunc functionLibrary = new clsFunc();
             OleDbConnection oConn = new OleDbConnection();
             int cnt = 0;
 
+            // Reading and raising the counter is one step for the bills closed at the same time.
+            Monitor.Enter(syncContatore);
             try
             {
                 functionLibrary.logger(3, "Decodifica ID Tipo Chiusura da: " + idTipoConto);
@@ -299,6 +303,7 @@ namespace zalbeVo
             finally
             {
                 oConn.Close();
+                Monitor.Exit(syncContatore);
             }
 
         }
@@ -1375,12 +1380,12 @@ namespace zalbeVo
                         functionLibrary.logger(4, "Inserisco " + qta.ToString() + " " + descrizione + " a prezzo unitario: " + pu_Article.ToString("N02").Replace(',', '.'));
                         if (qta > 1)
                         {
-                            file.WriteLine("VEND REP=" + CODIVA + ",QTY=" + qta + ",PREZZO=" + pu_Article.ToString("N02").Replace(',', '.') + ",DES='" + descrizione.PadRight(21).Remove(20) + "'");
+                            file.WriteLine("VEND REP=" + CODIVA + ",QTY=" + qta + ",PREZZO=" + pu_Article.ToString("N02").Replace(',', '.') + ",DES='" + descrizione.PadRight(21).Replace("'", "''").Remove(20) + "'");
                         }
 
                         if (qta < 2)
                         {
-                            file.WriteLine("VEND REP=" + CODIVA + ",PREZZO=" + prezzo.ToString("N02").Replace(',', '.') + ",DES='" + descrizione.PadRight(21).Remove(20) + "'");
+                            file.WriteLine("VEND REP=" + CODIVA + ",PREZZO=" + prezzo.ToString("N02").Replace(',', '.') + ",DES='" + descrizione.PadRight(21).Replace("'", "''").Remove(20) + "'");
                         }
 
                         if (idMov != "0")
@@ -1524,6 +1529,11 @@ namespace zalbeVo
 
                 if (ConfigurationManager.AppSettings["verificaStatoStampaZIP"].ToString() == "1")
                 {
+                    // The printer takes scontrino.txt away once printed: wait up to 10 seconds for the previous receipt.
+                    for (int attesa = 0; attesa < 20 && File.Exists(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), "scontrino.txt")); attesa++)
+                    {
+                        Thread.Sleep(500);
+                    }
                     if (!File.Exists(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), "scontrino.txt")))
                     {
                         functionLibrary.logger(3, "Copio " + codFileTmp + ".tmp in scointrino.txt in cartella di spool scontrini " + webapptest.AppSettings.Settings["pathScontrini"].Value.ToString());
@@ -1531,6 +1541,10 @@ namespace zalbeVo
                         functionLibrary.logger(3, "Elimino " + codFileTmp + ".tmp");
                         File.Delete(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
 
+                    }
+                    else
+                    {
+                        functionLibrary.logger(1, "Scontrino precedente ancora in stampa: " + codFileTmp + ".tmp non inviato");
                     }
                 }
                 else
@@ -2265,6 +2279,8 @@ namespace zalbeVo
                 functionLibrary.logger(3, "Cambio estensione file da " + nomeFile + " a " + nomeFile.Replace(".txt", ".SC"));
                 File.Move(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile), Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile.Replace(".txt", ".SC")));
 
+                trovaNumeroComanda("aggiorna", "",null);
+
             }
             catch (Exception ex)
             {
@@ -2364,6 +2380,7 @@ namespace zalbeVo
                 {
                     oConn.Close();
                 }
+                throw;
             }
 
         }
@@ -2580,12 +2597,12 @@ namespace zalbeVo
                         bancomat = decimal.Parse(rdr[11].ToString()).ToString("N02");
                     }
 
-                    if (rdr[18].ToString() != "" | rdr[18].ToString() != "0")
+                    if (rdr[18].ToString() != "" & rdr[18].ToString() != "0")
                     {                        
                         qtaCard = decimal.Parse(rdr[18].ToString()).ToString("N02");                        
                     }
 
-                    if (rdr[19].ToString() != "" | rdr[19].ToString() != "0")
+                    if (rdr[19].ToString() != "" & rdr[19].ToString() != "0")
                     {                        
                         saldoCard = decimal.Parse(rdr[19].ToString()).ToString("N02");                       
                     }
@@ -3135,12 +3152,12 @@ namespace zalbeVo
                         bancomat = decimal.Parse(rdr[11].ToString()).ToString("N02");
                     }
 
-                    if (rdr[18].ToString() != "" | rdr[18].ToString() != "0")
+                    if (rdr[18].ToString() != "" & rdr[18].ToString() != "0")
                     {                        
                         qtaCard = decimal.Parse(rdr[18].ToString()).ToString("N02");                        
                     }
 
-                    if (rdr[19].ToString() != "" | rdr[19].ToString() != "0")
+                    if (rdr[19].ToString() != "" & rdr[19].ToString() != "0")
                     {                        
                         saldoCard = decimal.Parse(rdr[19].ToString()).ToString("N02");                        
                     }
@@ -3208,6 +3225,7 @@ namespace zalbeVo
                                 dat_cl = dat_cl + "\n" + "P.I. " + rdrCliente[5].ToString();
                             }
 
+                            dati_cl = "--------------------------------------" + dat_cl + "\n" + "--------------------------------------";
                         }
                         rdrCliente.Close();
 

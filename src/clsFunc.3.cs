@@ -12,7 +12,7 @@ namespace zalbeVo
       /// <summary>
       /// Looks up one customer that is not blocked, by loyalty card when codCard is non-blank,
       /// otherwise by customer code. The result always carries a status: 0 when found, 1 when not
-      /// found or on any error. codCard must not be null, since Trim is called on it.
+      /// found, -1 on any error. codCard must not be null, since Trim is called on it.
       /// </summary>
       public customerDetails getCustomerDetails(string codCli, string codCard)
       {
@@ -131,8 +131,7 @@ AND " + codCondition + " = @0";
           }
           catch (Exception ex)
           {
-              // Errors use the same code 1 as not found. Only the message text tells them apart.
-              customerDetails.status.ERROR_CODE = 1;
+              customerDetails.status.ERROR_CODE = -1;
               customerDetails.status.ERROR_DESCRIPTION = ex.Message;
           }
 

@@ -196,7 +196,6 @@ namespace zalbeVo
                             totalAmount = cardDabitByCustomer;
                             executionAmount = decimal.Parse(transactionDetails.totalAmount) - cardDabitByCustomer;
                             cardDabitByCustomer -= decimal.Parse(transactionDetails.totalAmount);
-                            transactionDetailsamount = executionAmount;
 
                             if (cardDabitByCustomer < 0)
                             {
@@ -207,6 +206,7 @@ namespace zalbeVo
                             {
                                 executionAmount = 0;
                             }
+                            transactionDetailsamount = executionAmount;
 
                             leftCreditCostumer = cardDabitByCustomer;
 

@@ -27,16 +27,15 @@ namespace zalbeVo
             clsLanguage objLang = new clsLanguage();
 
 
-            // Most settings are read from the configuration of Cassa.exe in the folder named by
-            // the local pathGarlalinCashLight setting, not from this process's own config. The
-            // database connection string is the exception: it comes from the local config.
-            System.Configuration.Configuration fileConfig = System.Configuration.ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
-
             System.Data.OleDb.OleDbConnection objConnV = new OleDbConnection();
 
 
             try
             {
+                // Most settings are read from the configuration of Cassa.exe in the folder named by
+                // the local pathGarlalinCashLight setting, not from this process's own config. The
+                // database connection string is the exception: it comes from the local config.
+                System.Configuration.Configuration fileConfig = System.Configuration.ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
                 Int32 t = 0;
                 String sPrn = String.Empty;
                 string comandaPrn1, comandaPrn2, comandaPrn3, comandaPrn4, comandaPrn5, comandaPrn6, comandaPrn7, comandaPrn8, comandaPrn9, comandaPrn10;
@@ -297,10 +296,10 @@ namespace zalbeVo
 
 
 
-                            // The hint is recomputed only when the printer differs from the one
-                            // last hinted. Otherwise the value computed earlier is reused for this
-                            // row.
-                            if (intestazioneArticoliSub != dr[3].ToString())
+                            // The hint is recomputed only when the printer or the course differs
+                            // from the one last hinted. Otherwise the value computed earlier is
+                            // reused for this row.
+                            if (intestazioneArticoliSub != dr[3].ToString() + dr[9].ToString())
                             {
 
                                 intestazioneArticoliValore = string.Empty;
@@ -325,7 +324,7 @@ namespace zalbeVo
                                     // printer matches, the key keeps its previous value and the
                                     // next row of the same group recomputes an empty hint.
                                     intestazioneArticoli = dr[3].ToString() + dr[9].ToString();
-                                    intestazioneArticoliSub = dr[3].ToString();
+                                    intestazioneArticoliSub = dr[3].ToString() + dr[9].ToString();
                                 }
 
                                 if (intestazioneArticoliValore.Trim() != string.Empty)

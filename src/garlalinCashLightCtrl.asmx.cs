@@ -854,8 +854,11 @@ namespace zalbeVo {
                 fn.logger(4, dtsTableLayoutItem.GetXml());
                 foreach (DataRow dr in dtsTableLayoutItem.Tables[0].Rows){
                     fn.logger(3, "Aggiorno dati articolo: " + dr[0].ToString());
-                    t = fn.managingItemDesign(dr[0].ToString(), dr[1].ToString(), dr[2].ToString(), dr[3].ToString(), dr[4].ToString(), dr[5].ToString(), dr[6].ToString(), dr[7].ToString(), dr[8].ToString(), dr[9].ToString(), dr[10].ToString(), dr[11].ToString(), dr[12].ToString(), dr[13].ToString(), dr[14].ToString(), dr[15].ToString(), dr[16].ToString(), dr[17].ToString(), dr[18].ToString());
-                    fn.logger(4, t);
+                    string esito = fn.managingItemDesign(dr[0].ToString(), dr[1].ToString(), dr[2].ToString(), dr[3].ToString(), dr[4].ToString(), dr[5].ToString(), dr[6].ToString(), dr[7].ToString(), dr[8].ToString(), dr[9].ToString(), dr[10].ToString(), dr[11].ToString(), dr[12].ToString(), dr[13].ToString(), dr[14].ToString(), dr[15].ToString(), dr[16].ToString(), dr[17].ToString(), dr[18].ToString());
+                    fn.logger(4, esito);
+                    if (t.Split('|')[0].ToString() != "1") {
+                        t = esito;
+                    }
                     if (t.Split('|')[0].ToString() == "1"){
                         t = "1|Some error received";
                     }
@@ -1309,8 +1312,8 @@ namespace zalbeVo {
 
 
                     } //fine foreach per query INSERT su Conto elementi da spostare
-                    cn.Close();
                 }
+                cn.Close();
                 
 
                 fn.logger(3, output);
@@ -1978,6 +1981,7 @@ namespace zalbeVo {
                 
                 if (numeroTavoliInSala >= 30) {
                     fn.logger(2, "Numero Massimo tavoli (" + numeroTavoliInSala.ToString() + ") per Sala Raggiunto");
+                    cn.Close();
                     return "1|Numero Massimo tavoli (" + numeroTavoliInSala.ToString() + ") per Sala Raggiunto";
                 }
                 
@@ -2902,7 +2906,7 @@ WHERE a.NUMERO=?";
                 cn.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[1].ToString();
                 cn.Open();
 
-                if (usaGestioneQta)
+                if (usaGestioneQta && item.item.itemStock > -1 && item.item.itemMinimumStock > -1)
                 {
 
                     fn.logger(3, string.Format("Nuova {0} | Aggiornamento Dati Anagrafica", qtaArticolo));
@@ -3385,6 +3389,12 @@ WHERE a.NUMERO=?";
             
         }
 
+        /// <summary>True when the path (a file or a folder) lies inside the folder of the Cassa program.</summary>
+        private static bool percorsoInCartellaCassa(string percorso) {
+            string cartella = Path.GetFullPath(System.Configuration.ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString()).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return (Path.GetFullPath(percorso.Replace('\\', Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar).StartsWith(cartella, StringComparison.OrdinalIgnoreCase);
+        }
+
         [WebMethod(CacheDuration =600)]
         public string[] getImageBackgroundGuestDisplay(string imagePath){
 
@@ -3395,6 +3405,9 @@ WHERE a.NUMERO=?";
                 fn.logger(3, "Invoking from: " + Context.Request.UserHostAddress.ToString());
                 fn.logger(2, "Get Image Background List Display Guest");
                 fn.logger(3, "Path Files Images: " + imagePath);
+                if (!percorsoInCartellaCassa(imagePath)) {
+                    throw new Exception("Cartella immagini fuori dalla cartella della Cassa: " + imagePath);
+                }
 
                 string[] filesImages = Directory.GetFiles(imagePath);
 
@@ -3447,6 +3460,10 @@ WHERE a.NUMERO=?";
                 {
                     Fname = System.Configuration.ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + Path.DirectorySeparatorChar + Fname;
                     fn.logger(3, "Path Completo File convertito in: " + Fname);
+                }
+                if (!percorsoInCartellaCassa(Fname)) {
+                    fn.logger(1, "File richiesto fuori dalla cartella della Cassa: " + Fname);
+                    return fileContent;
                 }
 
                 fn.logger(4, "Verifico Esistenza file: " + Fname);
@@ -4061,7 +4078,7 @@ WHERE a.NUMERO=?";
 
                             }
 
-                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".txt", false);
+                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".txt", true);
                         }
 
                         System.IO.File.Delete("PRECONTO_T_" + nTavolo + ".txt");
@@ -4078,7 +4095,7 @@ WHERE a.NUMERO=?";
 
                             }
 
-                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".txt", false);
+                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".txt", true);
 
                         }
                         System.IO.File.Delete("PRECONTO_T_" + nTavolo + ".txt");
@@ -4096,7 +4113,7 @@ WHERE a.NUMERO=?";
 
                             }
 
-                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".SC", false);
+                            System.IO.File.Copy("PRECONTO_T_" + nTavolo + ".txt", cnf.AppSettings.Settings["pathStoricoScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "PRECONTO_T_" + nTavolo + ".SC", true);
 
                         }
                         System.IO.File.Delete("PRECONTO_T_" + nTavolo + ".txt");
@@ -4321,7 +4338,7 @@ WHERE a.NUMERO=?";
                 fn.logger(1, ex.Message);
                 fn.logger(3, ex.StackTrace);
                 
-                output1.status.ERROR_CODE = 0;       
+                output1.status.ERROR_CODE = -1;
                 output1.status.ERROR_DESCRIPTION = ex.Message;
                 
                 return output1;
@@ -4903,7 +4920,7 @@ WHERE a.NUMERO=?";
                 }
                 else if(ctrlAbilitazioneSw.Split('|')[0].ToString() == "1"){
                     
-                    string out0 = fnc.chiusuraConto(numConto, numTavolo, importoTotale, codiceOperatore, descTipoConto, idTipoConto.Trim(), societaCli, nomeCli, cognomeCli, viaCli, cittaCli, capCli, pivaCli, cfCli, telCli, codiceCassaIn, percScontoIn, valScontoPercIn, valArrotondamentoIn, totaleInizialeIn, null);
+                    string out0 = fnc.chiusuraConto(numConto, numTavolo, importoTotale, codiceOperatore, descTipoConto, idTipoConto.Trim(), societaCli, nomeCli, cognomeCli, viaCli, cittaCli, capCli, pivaCli, cfCli, telCli, codiceCassaIn, percScontoIn, valScontoPercIn, valArrotondamentoIn, totaleInizialeIn, metodoPagamento);
                     output.executionStatus.ERROR_CODE = int.Parse(out0.Split('|')[0].ToString());
                     output.executionStatus.ERROR_DESCRIPTION = out0.Split('|')[1].ToString();
 

@@ -41,6 +41,36 @@ namespace zalbeVo.Tests
         }
 
         [Fact]
+        public void AFailedInsertKeepsTheBillOnItsTable()
+        {
+            Scalar("DROP TABLE TABCONTI");
+            Assert.StartsWith("1|", Chiudi("1", "SCONTRINO"));
+            Assert.Equal(3L, Scalar("SELECT COUNT(1) FROM TABCONTITEMP"));
+            Assert.Equal("OCCUPATO", Scalar("SELECT STATO FROM TABTAVOLI WHERE NUMERO='2'"));
+        }
+
+        [Fact]
+        public void ZipReceiptWaitsForThePreviousOneAndQuotesTheDescription()
+        {
+            SetCassa("tipoReg", "ZIP");
+            Scalar("UPDATE TABCONTITEMP SET DESCRIZIONE='Birra dell''oste' WHERE CODART='2'");
+            File.WriteAllText("print/scontrini/scontrino.txt", "previous");
+            var printer = System.Threading.Tasks.Task.Run(() => { System.Threading.Thread.Sleep(700); File.Delete("print/scontrini/scontrino.txt"); });
+            Assert.Equal("0|Generazione Terminata SCONTRINO", Chiudi("1", "SCONTRINO"));
+            printer.Wait();
+            Assert.Contains("DES='Birra dell''oste", File.ReadAllText("print/scontrini/scontrino.txt"));
+        }
+
+        [Fact]
+        public void Olivetti300ReceiptRaisesTheOrderCounter()
+        {
+            SetCassa("tipoReg", "OLIVETTI_300");
+            Assert.Equal("0|Generazione Terminata SCONTRINO", Chiudi("1", "SCONTRINO"));
+            Assert.Single(Directory.GetFiles("print/scontrini", "*.SC"));
+            Assert.Equal("8", Scalar("SELECT VALORE FROM TABEXTRA WHERE TIPO='COD_COMANDE' AND VALORE1='0'"));
+        }
+
+        [Fact]
         public void ClosingKeepsTheReservationWhenTheSettingSaysSo()
         {
             SetCassa("EliminaPrenotazioneInChiusura", "1");
@@ -77,6 +107,9 @@ namespace zalbeVo.Tests
             Assert.StartsWith("0|", history);
             Assert.Contains("Caffe espresso", history);
             Assert.Contains("12,50", history);
+            Scalar("UPDATE TABMOVIMENTI SET CODCLI=1, VALCARD=NULL WHERE CODCONTO='10122026200000000'");
+            Assert.StartsWith("0|", ws.getBillView("10122026200000000", "0", "it", key));
+            Assert.Contains("Rossi", new clsConti().getBillViewHTML("10122026200000000", "0", "it"));
         }
 
         [Fact]

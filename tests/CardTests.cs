@@ -28,6 +28,17 @@ namespace zalbeVo.Tests
         }
 
         [Fact]
+        public void ChargeSmallerThanTheDebtRecordsNothingCharged()
+        {
+            var charge = Charge("1");
+            charge.totalAmount = "20,00";
+            var result = Ws().customerCardTransaction(charge);
+            Assert.Equal("0,00", result.cardTransaction.realCharge);
+            Assert.Equal(10d, Scalar("SELECT VALORE FROM TABCLIENTI WHERE CODCLI=1"));
+            Assert.Equal(0d, Scalar("SELECT IMPORTO FROM TABMOVIMENTI WHERE TIPO='7'"));
+        }
+
+        [Fact]
         public void ChargeWithoutDebtTransferLeavesTheDebt()
         {
             var result = Ws().customerCardTransaction(Charge("0"));

@@ -37,6 +37,7 @@ namespace zalbeVo.Tests
             var missing = fn.getCustomerDetails("99", "");
             Assert.Equal(1, missing.status.ERROR_CODE);
             Assert.Equal("Customer Not Found", missing.status.ERROR_DESCRIPTION);
+            Assert.Equal(-1, fn.getCustomerDetails("2", null).status.ERROR_CODE);
         }
     }
 }

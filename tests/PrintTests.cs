@@ -27,6 +27,18 @@ namespace zalbeVo.Tests
         }
 
         [Fact]
+        public void DepartmentHintNamesTheOtherPrintersOfEachCourse()
+        {
+            SetCassa("ConfDescArtCommandPrint", "27|0|27|1|27|16|27|0|NON EMETTERE|URGENTE|1|27|8|0|0");
+            Scalar("UPDATE TABCONTITEMP SET T_ID='1' WHERE CODART='2'");
+            Scalar("INSERT INTO TABCONTITEMP (QTA,CODART,DESCRIZIONE,CODCONTO,NTAVOLO,PRINTSTATE,IDMOVIMENTO,VARIANTI,T_ID) VALUES (1,'3','Caffe espresso','" + Conto + "','2','0','0',0,''),(1,'5','Insalata caprese','" + Conto + "','2','0','0',0,'')");
+            Assert.Equal("0|Procedura Terminata", Ws().preparaComande(Conto, "2", true, "Giulia", "", "1"));
+            string cucina = File.ReadAllText("print/comande/TABLET_PRINT_" + Conto + ".P02");
+            Assert.Contains("Vedi Reparto:\r\n  Cassa", cucina);
+            Assert.Contains("Vedi Reparto:\r\n  Bar", cucina);
+        }
+
+        [Fact]
         public void WithoutEmettiLaComandaLinesAreMarkedPrintedAndNoFileIsWritten()
         {
             Assert.Equal("0|Procedura Terminata", Ws().preparaComande(Conto, "2", false, "Giulia", "", "1"));

@@ -83,6 +83,7 @@ namespace zalbeVo.Tests
             Assert.Equal("2|Ingrediente Insalata caprese in esaurimento: bastano per 0 pezzi", ws.gestioneMagazzino("5", "scarico", 3, "Insalata caprese"));
             Assert.Equal("1|Disponibilità prodotto insufficiente", ws.gestioneMagazzino("5", "scarico", 4, "Insalata caprese"));
             Assert.Equal(0.1d, Scalar("SELECT QTA_MAG FROM TAB_DB_MATERIEPRIME WHERE CODICE='MOZ'"));
+            Assert.Equal(-1L, Scalar("SELECT GIACENZA FROM TABARTICOLI WHERE CODICE=5"));
             Assert.Equal("0|Nessuna gestione magazzino", ws.gestioneMagazzino("2", "scarico", 1, "Birra media"));
         }
 
@@ -169,6 +170,12 @@ namespace zalbeVo.Tests
             Assert.Equal("0|Preconto Creato", ws.stampaPreconto("Giulia", "2", Conto));
             Assert.Contains("Pizza Margherita", File.ReadAllText("print/scontrini/scontrino.txt"));
             Assert.False(File.Exists("PRECONTO_T_2.txt"));
+            SetCassa("salvaStoricoScontrini", "true");
+            File.Delete("print/scontrini/scontrino.txt");
+            Assert.Equal("0|Preconto Creato", ws.stampaPreconto("Giulia", "2", Conto));
+            File.Delete("print/scontrini/scontrino.txt");
+            Assert.Equal("0|Preconto Creato", ws.stampaPreconto("Giulia", "2", Conto));
+            Assert.Contains("Pizza Margherita", File.ReadAllText("print/storico/PRECONTO_T_2.txt"));
         }
 
         [Fact]
@@ -194,9 +201,10 @@ namespace zalbeVo.Tests
             File.WriteAllBytes("testrun/Cassa/logo.png", new byte[] { 1, 2, 3 });
             Assert.Equal(new byte[] { 1, 2, 3 }, ws.sincImageArt("logo.png"));
             Assert.Empty(ws.sincImageArt("manca.png"));
-            Directory.CreateDirectory("testrun/guest");
-            File.WriteAllBytes("testrun/guest/a.png", new byte[] { 4, 5 });
-            Assert.Equal(new[] { "BAU=" }, ws.getImageBackgroundGuestDisplay("testrun/guest"));
+            Directory.CreateDirectory("testrun/Cassa/guest");
+            File.WriteAllBytes("testrun/Cassa/guest/a.png", new byte[] { 4, 5 });
+            Assert.Equal(new[] { "BAU=" }, ws.getImageBackgroundGuestDisplay("testrun/Cassa/guest"));
+            Assert.Empty(ws.getImageBackgroundGuestDisplay("testrun"));
         }
 
         [Fact]

@@ -142,8 +142,8 @@ namespace zalbeVo.Controller
                 // Only one recipient is supported; the array just feeds the loop below.
                 string[] mailAddressTo = new string[] { msgDest };
 
-                SmtpClient SmtpServer = new SmtpClient();
-                MailMessage mailMessage = new MailMessage();
+                using SmtpClient SmtpServer = new SmtpClient();
+                using MailMessage mailMessage = new MailMessage();
 
                 SmtpServer.Host = mail.Smtp;
                 // A non-numeric port throws here and is returned as Code -1.
@@ -179,8 +179,8 @@ namespace zalbeVo.Controller
                 Funzione.logger(3, "Message Subject: " + msgSubj);
                 mailMessage.Subject = msgSubj;
 
-                // TLS is switched on for any port above 25, for example 465 or 587, and stays off
-                // on 25 or below.
+                // TLS (STARTTLS) is switched on for any port above 25, for example 587, and stays off
+                // on 25 or below. SmtpClient has no implicit TLS, so a server on 465 is not reached.
                 if (SmtpServer.Port > 25)
                 {
                     SmtpServer.EnableSsl = true;
