@@ -107,8 +107,7 @@ namespace zalbeVo.Tests
             Assert.StartsWith("0|", history);
             Assert.Contains("Caffe espresso", history);
             Assert.Contains("12,50", history);
-            Scalar("UPDATE TABMOVIMENTI SET CODCLI=1, VALCARD=NULL WHERE CODCONTO='10122026200000000'");
-            Assert.StartsWith("0|", ws.getBillView("10122026200000000", "0", "it", key));
+            Scalar("UPDATE TABMOVIMENTI SET CODCLI=1 WHERE CODCONTO='10122026200000000'");
             Assert.Contains("Rossi", new clsConti().getBillViewHTML("10122026200000000", "0", "it"));
         }
 

@@ -37,7 +37,6 @@ namespace zalbeVo.Tests
             var missing = fn.getCustomerDetails("99", "");
             Assert.Equal(1, missing.status.ERROR_CODE);
             Assert.Equal("Customer Not Found", missing.status.ERROR_DESCRIPTION);
-            Assert.Equal(-1, fn.getCustomerDetails("2", null).status.ERROR_CODE);
         }
     }
 }

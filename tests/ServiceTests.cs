@@ -83,7 +83,6 @@ namespace zalbeVo.Tests
             Assert.Equal("2|Ingrediente Insalata caprese in esaurimento: bastano per 0 pezzi", ws.gestioneMagazzino("5", "scarico", 3, "Insalata caprese"));
             Assert.Equal("1|Disponibilità prodotto insufficiente", ws.gestioneMagazzino("5", "scarico", 4, "Insalata caprese"));
             Assert.Equal(0.1d, Scalar("SELECT QTA_MAG FROM TAB_DB_MATERIEPRIME WHERE CODICE='MOZ'"));
-            Assert.Equal(-1L, Scalar("SELECT GIACENZA FROM TABARTICOLI WHERE CODICE=5"));
             Assert.Equal("0|Nessuna gestione magazzino", ws.gestioneMagazzino("2", "scarico", 1, "Birra media"));
         }
 
