@@ -138,11 +138,10 @@ namespace zalbeVo
         { 
             customerCardTransactionStatus customerCardTransactionHandle = new customerCardTransactionStatus();
             OleDbConnection cn = new OleDbConnection();
-            clsFunc clsBK = new clsFunc();
 
             try
             {
-                clsBK.logger(3, JsonConvert.SerializeObject(transactionDetails));
+                logger(3, JsonConvert.SerializeObject(transactionDetails));
                 decimal transactionDetailsamount = decimal.Parse(transactionDetails.totalAmount);
                 decimal endTotalAmount = decimal.Parse(transactionDetails.endTotalAmount);
                 customerCardTransactionHandle.cardTransaction = transactionDetails;
@@ -158,7 +157,7 @@ namespace zalbeVo
                 customerCardTransactionHandle.cardTransaction.diffCharge = "0";
                 if (transactionDetails.type.code == "7")
                 {
-                    clsBK.logger(3, "Check Debit Transfer configuration during card charging");
+                    logger(3, "Check Debit Transfer configuration during card charging");
                     if (transactionDetails.type.stornoAddebitoInRicarica == "1")
                     {
                         decimal cardDabitByCustomer = 0;
@@ -170,7 +169,7 @@ namespace zalbeVo
                         decimal executionAmount = 0;
 
                         decimal totalAmount = 0;
-                        clsBK.logger(2, "Check Debit Transfer configuration enable");
+                        logger(2, "Check Debit Transfer configuration enable");
                         OleDbCommand sqlDebitCost = new OleDbCommand("SELECT VALORE,FIDO FROM TABCLIENTI WHERE TIPOLOGIA ='FIDO IN CARD' AND CODCLI=?", cn);
                         sqlDebitCost.Parameters.AddWithValue("@codCli", transactionDetails.customer.code);
                         OleDbDataReader dataDabitCost = sqlDebitCost.ExecuteReader();
@@ -182,7 +181,7 @@ namespace zalbeVo
                                 cardDabitByCustomer = decimal.Parse(dataDabitCost[0].ToString());
                                 cardDabitByCustomerString = cardDabitByCustomer.ToString("N02");
                                 
-                                clsBK.logger(3, "Customer dept: " + cardDabitByCustomer.ToString("N02"));                           
+                                logger(3, "Customer dept: " + cardDabitByCustomer.ToString("N02"));                           
 
                             }
 
@@ -212,14 +211,14 @@ namespace zalbeVo
 
                             endTotalAmount = decimal.Parse(transactionDetails.startTotalAmount) + executionAmount ;
 
-                            clsBK.logger(3, "Update customer debt");
+                            logger(3, "Update customer debt");
                             OleDbCommand sqlUpdateDebit = new OleDbCommand("UPDATE TABCLIENTI SET VALORE='" + cardDabitByCustomer.ToString("N02") + "' WHERE CODCLI=?", cn);
                             sqlUpdateDebit.Parameters.AddWithValue("@codCli", transactionDetails.customer.code);
-                            clsBK.logger(4, sqlUpdateDebit.CommandText);
+                            logger(4, sqlUpdateDebit.CommandText);
                             sqlUpdateDebit.ExecuteNonQuery();
                             
 
-                            clsBK.logger(2, "Change charge amount for debt: Charge amount: " + transactionDetails.totalAmount + " | Customer debt before transaction " + cardDabitByCustomerString + " | Customer debt " + cardDabitByCustomer.ToString());
+                            logger(2, "Change charge amount for debt: Charge amount: " + transactionDetails.totalAmount + " | Customer debt before transaction " + cardDabitByCustomerString + " | Customer debt " + cardDabitByCustomer.ToString());
 
 
                             customerCardTransactionHandle.cardTransaction.previousDebit = totalAmount.ToString("N02");
@@ -232,30 +231,30 @@ namespace zalbeVo
                 }
 
 
-                clsBK.logger(3, string.Format("Update customer {0} total amount to {1}", transactionDetails.customer.code, endTotalAmount));
+                logger(3, string.Format("Update customer {0} total amount to {1}", transactionDetails.customer.code, endTotalAmount));
                 OleDbCommand sqlUpdate = new OleDbCommand("UPDATE TABCLIENTI SET SALDO='" + endTotalAmount.ToString("N02") + "' WHERE CODCLI=?", cn);
                 sqlUpdate.Parameters.AddWithValue("@codCli", transactionDetails.customer.code);
-                clsBK.logger(4, sqlUpdate.CommandText);
+                logger(4, sqlUpdate.CommandText);
                 sqlUpdate.ExecuteNonQuery();
 
-                clsBK.logger(3, string.Format("{0} Customer Card: {1} - code: {2} amount: {3}", transactionDetails.type.description, transactionDetails.customer.description, transactionDetails.customer.code, transactionDetailsamount));                
+                logger(3, string.Format("{0} Customer Card: {1} - code: {2} amount: {3}", transactionDetails.type.description, transactionDetails.customer.description, transactionDetails.customer.code, transactionDetailsamount));                
                 OleDbCommand cmd = new OleDbCommand("INSERT INTO TABMOVIMENTI (CODCONTO,DATA,IMPORTO,TIPO,VALTICKET,VALCARTA,VALBANCOMAT,VALCONTANTI,CODCLI,CODOPERATORE,CODCASSA,TIPOPAGAMENTO,TOTARROTONDAMENTO,TOTRESTO,TOTALEINIZIALE,TOTSCONTO, VALCARD,NTAVOLO, NONPAGATO, PERCSCONTO, SALDOCARD) VALUES('"+ DateTime.Now.ToString("ddMMyyyyHHmmssfff") + "',#" + DateTime.Now.ToString("MM/dd/yyyy HH.mm") + "#,'" + transactionDetailsamount.ToString("N02") + "',?,?,?,?,?,?,?,?,'SALDATO',0,0,0,0,0,'0','0','0','"+ endTotalAmount +"')", cn);
-                cmd.Parameters.AddWithValue("@tipo", (object)transactionDetails.type.code ?? string.Empty);
-                cmd.Parameters.AddWithValue("@valTicket", (object)transactionDetails.ticketAmount ?? string.Empty);
-                cmd.Parameters.AddWithValue("@valCarta", (object)transactionDetails.creditCardAmount ?? string.Empty);
-                cmd.Parameters.AddWithValue("@valBancomat", (object)transactionDetails.debitCardAmount ?? string.Empty);
-                cmd.Parameters.AddWithValue("@valContanti", (object)transactionDetails.cashAmount ?? string.Empty);
+                cmd.Parameters.AddWithValue("@tipo", transactionDetails.type.code ?? string.Empty);
+                cmd.Parameters.AddWithValue("@valTicket", transactionDetails.ticketAmount ?? string.Empty);
+                cmd.Parameters.AddWithValue("@valCarta", transactionDetails.creditCardAmount ?? string.Empty);
+                cmd.Parameters.AddWithValue("@valBancomat", transactionDetails.debitCardAmount ?? string.Empty);
+                cmd.Parameters.AddWithValue("@valContanti", transactionDetails.cashAmount ?? string.Empty);
                 cmd.Parameters.AddWithValue("@codCli", transactionDetails.customer.code);
-                cmd.Parameters.AddWithValue("@codOperatore", (object)transactionDetails.operatorDetails.code ?? string.Empty);
-                cmd.Parameters.AddWithValue("@codCassa", (object)transactionDetails.cashRegisterCode ?? string.Empty);
-                clsBK.logger(4, cmd.CommandText);
+                cmd.Parameters.AddWithValue("@codOperatore", transactionDetails.operatorDetails.code ?? string.Empty);
+                cmd.Parameters.AddWithValue("@codCassa", transactionDetails.cashRegisterCode ?? string.Empty);
+                logger(4, cmd.CommandText);
                 cmd.ExecuteNonQuery();
 
-                clsBK.logger(3, string.Format("Initial Card total amount: {0} transaction amount: {1} final total amount: {2}", transactionDetails.startTotalAmount, transactionDetailsamount, endTotalAmount));
+                logger(3, string.Format("Initial Card total amount: {0} transaction amount: {1} final total amount: {2}", transactionDetails.startTotalAmount, transactionDetailsamount, endTotalAmount));
 
                 customerCardTransactionHandle.executionStatus.ERROR_CODE = 0;
                 customerCardTransactionHandle.executionStatus.ERROR_DESCRIPTION = "Nuovo saldo CARD " + endTotalAmount;
-                clsBK.logger(3, JsonConvert.SerializeObject(customerCardTransactionHandle));
+                logger(3, JsonConvert.SerializeObject(customerCardTransactionHandle));
 
                 cn.Close();
 
@@ -264,8 +263,8 @@ namespace zalbeVo
             catch (Exception ex)
             {
                 if (cn.State != ConnectionState.Closed) cn.Close();
-                clsBK.logger(1, ex.Message);
-                clsBK.logger(3, ex.StackTrace);
+                logger(1, ex.Message);
+                logger(3, ex.StackTrace);
                 customerCardTransactionHandle.executionStatus.ERROR_CODE = 1;
                 customerCardTransactionHandle.executionStatus.ERROR_DESCRIPTION = ex.Message;
                 return customerCardTransactionHandle;
@@ -277,12 +276,11 @@ namespace zalbeVo
         public peopleEntityManagement managePeopleEntities(peopleEntityManagement executionManament)
         {
             peopleEntityManagement peopleExecutionHandler = new peopleEntityManagement();
-            clsFunc clsBK = new clsFunc();
 
             try
             {
-                clsBK.logger(3, "Execution " + executionManament.requestType);
-                clsBK.logger(4, JsonConvert.SerializeObject(executionManament));
+                logger(3, "Execution " + executionManament.requestType);
+                logger(4, JsonConvert.SerializeObject(executionManament));
 
                 peopleExecutionHandler.requestType = executionManament.requestType;
 
@@ -300,7 +298,7 @@ namespace zalbeVo
 
                     int newTableNum = int.Parse(orderedresult ?? "10000") + 1;
 
-                    clsBK.logger(3, "Creating table [" + newTableNum.ToString() + "] on room people 100");
+                    logger(3, "Creating table [" + newTableNum.ToString() + "] on room people 100");
 
                     petaDb.Execute("insert into tabTavoli (numero,valore,categoria,utilizzato) values(@0,'0,00','100','0')", newTableNum);
 
@@ -316,7 +314,7 @@ namespace zalbeVo
 
                 if (executionManament.requestType == "DELETE")
                 {
-                    clsBK.logger(3, "Delete table [" + executionManament.requestPeopleNumber.ToString() + "]");
+                    logger(3, "Delete table [" + executionManament.requestPeopleNumber.ToString() + "]");
                     petaDb.Execute("delete * from tabTavoli where numero = @0", executionManament.requestPeopleNumber.ToString());
 
                     peopleExecutionHandler.peopleDetails = (from _tables in getRoomStatus("100", "").tables
@@ -328,7 +326,7 @@ namespace zalbeVo
 
                 if (executionManament.requestType == "READ")
                 {
-                    clsBK.logger(3, "Read table [" + executionManament.requestPeopleNumber.ToString() + "]");                   
+                    logger(3, "Read table [" + executionManament.requestPeopleNumber.ToString() + "]");                   
 
                     peopleExecutionHandler.peopleDetails = (from _tables in getRoomStatus("100", "").tables
                                                            where _tables.TableNumber == executionManament.requestPeopleNumber.ToString()
@@ -345,8 +343,8 @@ namespace zalbeVo
             }
             catch (Exception ex)
             {
-                clsBK.logger(1, ex.Message);
-                clsBK.logger(3, ex.StackTrace);
+                logger(1, ex.Message);
+                logger(3, ex.StackTrace);
                 peopleExecutionHandler.status.ERROR_CODE = 1;
                 peopleExecutionHandler.status.ERROR_DESCRIPTION = ex.Message;
                 return peopleExecutionHandler;

@@ -3854,7 +3854,7 @@ WHERE a.NUMERO=?";
 
                     if (nCopFinale > 0)
                     {
-                        decimal totEpax = decimal.Parse(totale) / (decimal)nCopFinale;
+                        decimal totEpax = decimal.Parse(totale) / nCopFinale;
                         sw.WriteLine('\u001b' + "!" + '\0' + "Totale a Persona: " + totEpax.ToString("N02"));
                     }
                     sw.WriteLine('\u001D' + "VB1");
@@ -3992,7 +3992,7 @@ WHERE a.NUMERO=?";
                         {
                             if (decimal.Parse(totPrec) > 0)
                             {
-                                decimal totEpax = decimal.Parse(totPrec) / (decimal)nCopFinale;
+                                decimal totEpax = decimal.Parse(totPrec) / nCopFinale;
                                 sw.WriteLine("112 ;Totale a Persona " + totEpax.ToString("N02"));
                             }
                             if (decimal.Parse(totPrec) <= 0)
@@ -4021,7 +4021,7 @@ WHERE a.NUMERO=?";
                         {
                             if (decimal.Parse(totPrec) > 0)
                             {
-                                decimal totEpax = decimal.Parse(totPrec) / (decimal)nCopFinale;
+                                decimal totEpax = decimal.Parse(totPrec) / nCopFinale;
                                 sw.WriteLine("\"Totale a Persona " + totEpax.ToString("N02") + "\"@");
                             }
                             if (decimal.Parse(totPrec) <= 0)
@@ -4051,7 +4051,7 @@ WHERE a.NUMERO=?";
                         {
                             if (decimal.Parse(totPrec) > 0)
                             {
-                                decimal totEpax = decimal.Parse(totPrec) / (decimal)nCopFinale;
+                                decimal totEpax = decimal.Parse(totPrec) / nCopFinale;
                                 sw.WriteLine("NOFIS RIGA='Totale a Persona " + totEpax.ToString("N02") + "'");
                             }
                             if (decimal.Parse(totPrec) <= 0)
