@@ -263,14 +263,14 @@ namespace zalbeVo
                 functionLibrary.logger(3, "Decodificato in ID Tipo Chiusura: " + idTipoConto);
 
                 functionLibrary.logger(4, "Get parametri da Cassa");
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 functionLibrary.logger(3, "Lettura contatore " + descTipoConto);
                 oConn.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[1].ToString();
                 oConn.Open();
                 OleDbCommand cmd = new OleDbCommand("SELECT NCONTO FROM TABCONTSCONTRINI WHERE CODSCONTRINI = ? AND CODCASSA=?", oConn);
                 cmd.Parameters.AddWithValue("@CODSCONTRINI", int.Parse(idTipoConto));
-                cmd.Parameters.AddWithValue("@CODCASSA", webapptest.AppSettings.Settings["codiceCassa"].Value.ToString());
+                cmd.Parameters.AddWithValue("@CODCASSA", fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString());
                 functionLibrary.logger(4, cmd.CommandText);
                 OleDbDataReader rdr = cmd.ExecuteReader();
 
@@ -285,7 +285,7 @@ namespace zalbeVo
                 functionLibrary.logger(3, "Aggiorno Contatori in DB");
                 cmd = new OleDbCommand("UPDATE TABCONTSCONTRINI SET NCONTO = " + cntNext + " WHERE CODSCONTRINI = ? AND CODCASSA=?", oConn);
                 cmd.Parameters.AddWithValue("@CODSCONTRINI", int.Parse(idTipoConto));
-                cmd.Parameters.AddWithValue("@CODCASSA", webapptest.AppSettings.Settings["codiceCassa"].Value.ToString());
+                cmd.Parameters.AddWithValue("@CODCASSA", fileConfig.AppSettings.Settings["codiceCassa"].Value.ToString());
                 functionLibrary.logger(4, cmd.CommandText);
                 int res = cmd.ExecuteNonQuery();
                 functionLibrary.logger(3, "Aggiornato " + res.ToString() + " Record");
@@ -337,10 +337,10 @@ namespace zalbeVo
                 if (statoParametro.Trim() == String.Empty)
                 {
                     functionLibrary.logger(4, "Get parametri da Cassa Server");
-                    Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                    Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
-                    functionLibrary.logger(3, "Stato parametro viewCodContoComande letto da server: " + webapptest.AppSettings.Settings["viewCodContoComande"].Value.ToString());
-                    if (webapptest.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1")
+                    functionLibrary.logger(3, "Stato parametro viewCodContoComande letto da server: " + fileConfig.AppSettings.Settings["viewCodContoComande"].Value.ToString());
+                    if (fileConfig.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1")
                     {
                         oConn.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[1].ToString();
                         oConn.Open();
@@ -524,7 +524,7 @@ namespace zalbeVo
 
             try {
                 functionLibrary.logger(4, "Get parametri da Cassa");
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 oConn.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[1].ToString();
                 oConn.Open();
@@ -567,7 +567,7 @@ namespace zalbeVo
                 {
                     IDConto = rdr[0].ToString();
                     conto = "DATA " + DateTime.Parse(rdr[1].ToString()).ToString("dd/MM/yyyy HH.mm");
-                    if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
+                    if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
                     {
                         tavolo = rdr[2].ToString();
                     }
@@ -651,13 +651,13 @@ namespace zalbeVo
 
                     totaleConto = decimal.Parse(rdr[4].ToString()).ToString("N02");
 
-                    if ((bool.Parse(webapptest.AppSettings.Settings["spaziVuotiFattura"].Value.ToString()) && emettDatiFiscali == "3") | (emettDatiFiscali == "4"))
+                    if ((bool.Parse(fileConfig.AppSettings.Settings["spaziVuotiFattura"].Value.ToString()) && emettDatiFiscali == "3") | (emettDatiFiscali == "4"))
                     {
                         functionLibrary.logger(4, "Imposto righe Bianche per intestazione Cliente");
                         intestazioneCliente = "----------------------------------------" + "\n" + "\n" + "\n" + "\n" + "\n" + "\n" + "----------------------------------------";
                     }
 
-                    if ((rdr[17].ToString() == "3") && webapptest.AppSettings.Settings["stampaScorporoIva"].Value.ToString() == "1")
+                    if ((rdr[17].ToString() == "3") && fileConfig.AppSettings.Settings["stampaScorporoIva"].Value.ToString() == "1")
                     {
                         functionLibrary.logger(3, "Calcolo Quantità Castelletti IVA da utilizzare per Fattura");
 
@@ -712,7 +712,7 @@ namespace zalbeVo
                         dettagliAlqIVA = "Imponibile Imposta Aliquota Totale";
                     }
 
-                    if ((rdr[17].ToString() == "4") && webapptest.AppSettings.Settings["stampaScorporoIva"].Value.ToString() == "1")
+                    if ((rdr[17].ToString() == "4") && fileConfig.AppSettings.Settings["stampaScorporoIva"].Value.ToString() == "1")
                     {
                         int QTACastIVA = 0;
                         OleDbCommand cmdQTACastellettoIVA = new OleDbCommand("SELECT a.ALIQUOTA_IVA FROM TAB_BUFFER_FTT  a WHERE  a.codConto = ?  group by a.ALIQUOTA_IVA,a.CODCONTO", oConn);
@@ -770,11 +770,11 @@ namespace zalbeVo
 
                 string SQLconti = "";
 
-                if (webapptest.AppSettings.Settings["raggruppaConti"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["raggruppaConti"].Value.ToString() == "0")
                 {
                     SQLconti = "SELECT SUM(qta),descrizione,SUM(prezzoTotale),iva,IDMOVIMENTO FROM tabConti WHERE codConto = ? AND NTAVOLO = ? group by descrizione,iva,prezzo,id,IDMOVIMENTO order by ID";
                 }
-                if (webapptest.AppSettings.Settings["raggruppaConti"].Value.ToString() == "1")
+                if (fileConfig.AppSettings.Settings["raggruppaConti"].Value.ToString() == "1")
                 {
                     SQLconti = "SELECT SUM(qta),descrizione,SUM(prezzoTotale),iva,IDMOVIMENTO,MIN(ID) FROM tabConti WHERE codConto = ? AND NTAVOLO = ? group by descrizione,iva,prezzo,IDMOVIMENTO ORDER BY 6";
                 }
@@ -796,7 +796,7 @@ namespace zalbeVo
                     decimal prezzo = decimal.Parse(rdrConti[2].ToString());
                     decimal pu_Article = prezzo;
                     string iva = rdrConti[3].ToString();
-                    string xReparto = webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString();
+                    string xReparto = fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString();
 
                     if ((prezzo <= decimal.Zero) && (xReparto == "1"))
                     {
@@ -814,9 +814,9 @@ namespace zalbeVo
 
                         if (idMov != "0")
                         {
-                            functionLibrary.logger(3, "Presenti Varianti su articolo. Verifico Stato Inserimento Varianti in Conto impostato a: " + webapptest.AppSettings.Settings["viewVarInConti"].Value.ToString());
+                            functionLibrary.logger(3, "Presenti Varianti su articolo. Verifico Stato Inserimento Varianti in Conto impostato a: " + fileConfig.AppSettings.Settings["viewVarInConti"].Value.ToString());
 
-                            if ((webapptest.AppSettings.Settings["viewVarInConti"].Value.ToString() == "1") && (webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "0") || webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "1" && pu_Article > decimal.Zero)
+                            if ((fileConfig.AppSettings.Settings["viewVarInConti"].Value.ToString() == "1") && (fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "0") || fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "1" && pu_Article > decimal.Zero)
                             {
                                 functionLibrary.logger(3, "Controllo e inserisco Varianti");
                                 OleDbCommand cmdVar = new OleDbCommand("SELECT DESCVAR,PREZZOVAR FROM TAB_CONTI_VARIANTI WHERE IDMOVIMENTO=? AND CODCONTO=?", oConn);
@@ -869,7 +869,7 @@ namespace zalbeVo
                     tavolo = tavolo + "/" + DateTime.Now.Year.ToString();
                 }
 
-                string fileNameTmp = webapptest.AppSettings.Settings["pathExtra"].Value.ToString() + Path.DirectorySeparatorChar + verificaNomeFileStampa("TABLET_" + nomeTipoConto + "_" + numeroConto + ".tmpP01");
+                string fileNameTmp = fileConfig.AppSettings.Settings["pathExtra"].Value.ToString() + Path.DirectorySeparatorChar + verificaNomeFileStampa("TABLET_" + nomeTipoConto + "_" + numeroConto + ".tmpP01");
                 string fileName = fileNameTmp.Replace(".tmp", ".");
 
                 functionLibrary.logger(3, "Creo File di Stampa " + fileNameTmp);
@@ -879,7 +879,7 @@ namespace zalbeVo
 
                 file.WriteLine(chrInit);
                 file.WriteLine(chrAlignCenter);
-                if (emettDatiFiscali == "2" && webapptest.AppSettings.Settings["intestaConto"].Value.ToString() == "0")
+                if (emettDatiFiscali == "2" && fileConfig.AppSettings.Settings["intestaConto"].Value.ToString() == "0")
                 {
                     header = String.Empty;
                 }
@@ -889,7 +889,7 @@ namespace zalbeVo
                 file.WriteLine(chrChangeFontModeOlivetti + conto);
                 file.WriteLine(chrChangeFontModeIdemia + " " + tavolo);
 
-                if (webapptest.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString() == "1")
+                if (fileConfig.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString() == "1")
                 {
                     file.WriteLine(chrChangeFontModeOlivetti + "Operatore " + nomeOperatoreIn);
                 }
@@ -945,7 +945,7 @@ namespace zalbeVo
                 }
                 if (nonRiscosso != "0")
                 {
-                    file.WriteLine(chrChangeFontModeOlivetti + webapptest.AppSettings.Settings["descFormaPagamento"].Value.ToString() + " " + nonRiscosso.PadLeft(40 - webapptest.AppSettings.Settings["descFormaPagamento"].Value.ToString().Length));
+                    file.WriteLine(chrChangeFontModeOlivetti + fileConfig.AppSettings.Settings["descFormaPagamento"].Value.ToString() + " " + nonRiscosso.PadLeft(40 - fileConfig.AppSettings.Settings["descFormaPagamento"].Value.ToString().Length));
                 }
 
                 if (contanti != "0")
@@ -978,13 +978,13 @@ namespace zalbeVo
                 }
 
                 //Gestione dati Conversione euro
-                if (webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
+                if (fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
                 {
                     if (emettDatiFiscali.Trim() == "1" || emettDatiFiscali.Trim() == "2" || emettDatiFiscali.Trim() == "3" || emettDatiFiscali.Trim() == "4")
                     {
-                        string prefValuta = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
-                        string prefValutaTarget = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
-                        string cambio = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
+                        string prefValuta = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
+                        string prefValutaTarget = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
+                        string cambio = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
 
                         decimal totCambio = (decimal.Parse(totaleConto) *  decimal.Parse(cambio));
 
@@ -1001,9 +1001,9 @@ namespace zalbeVo
 
                     string intestazioneSecondaria = string.Empty;
 
-                    if (String.IsNullOrWhiteSpace(intestazioneSecondaria) && !String.IsNullOrWhiteSpace(webapptest.AppSettings.Settings["confCustomParameter"].Value.ToString().Split('|')[3].ToString()))
+                    if (String.IsNullOrWhiteSpace(intestazioneSecondaria) && !String.IsNullOrWhiteSpace(fileConfig.AppSettings.Settings["confCustomParameter"].Value.ToString().Split('|')[3].ToString()))
                     {
-                        intestazioneSecondaria = webapptest.AppSettings.Settings["confCustomParameter"].Value.ToString().Split('|')[3].ToString();
+                        intestazioneSecondaria = fileConfig.AppSettings.Settings["confCustomParameter"].Value.ToString().Split('|')[3].ToString();
                     }
                     
                     if (intestazioneSecondaria.Trim() != String.Empty)
@@ -1015,14 +1015,14 @@ namespace zalbeVo
 
                 //Inserimento codice Conto
 
-                if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
                 {
                     file.WriteLine(chrChangeFontModeOlivetti);
                     file.WriteLine(chrChangeFontModeOlivetti + "ID CONTO " + IDConto);
                 }
 
                 //Inserimento numero comanda
-                if (webapptest.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
+                if (fileConfig.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
                 {
 
                     file.WriteLine(chrChangeFontModeOlivetti);
@@ -1045,11 +1045,11 @@ namespace zalbeVo
 
                 if (emettDatiFiscali == "3" || emettDatiFiscali == "4")
                 {
-                    if (int.Parse(webapptest.AppSettings.Settings["nCopieFattura"].Value.ToString()) > 1)
+                    if (int.Parse(fileConfig.AppSettings.Settings["nCopieFattura"].Value.ToString()) > 1)
                     {
-                        functionLibrary.logger(3, "Numero Copie Fattura da stampare: " + webapptest.AppSettings.Settings["nCopieFattura"].Value.ToString());
+                        functionLibrary.logger(3, "Numero Copie Fattura da stampare: " + fileConfig.AppSettings.Settings["nCopieFattura"].Value.ToString());
 
-                        for (int iInv = 1; iInv < (int.Parse(webapptest.AppSettings.Settings["nCopieFattura"].Value.ToString())); iInv++)
+                        for (int iInv = 1; iInv < (int.Parse(fileConfig.AppSettings.Settings["nCopieFattura"].Value.ToString())); iInv++)
                         {
 
                             functionLibrary.logger(3, "Preparazione copia Fattura " + iInv.ToString());
@@ -1095,7 +1095,7 @@ namespace zalbeVo
 
                             if (nonRiscosso != "0")
                             {
-                                file.WriteLine(chrChangeFontModeOlivetti + webapptest.AppSettings.Settings["descFormaPagamento"].Value.ToString() + " " + nonRiscosso.PadLeft(40 - webapptest.AppSettings.Settings["descFormaPagamento"].Value.ToString().Length));
+                                file.WriteLine(chrChangeFontModeOlivetti + fileConfig.AppSettings.Settings["descFormaPagamento"].Value.ToString() + " " + nonRiscosso.PadLeft(40 - fileConfig.AppSettings.Settings["descFormaPagamento"].Value.ToString().Length));
                             }
 
                             if (contanti != "0")
@@ -1126,13 +1126,13 @@ namespace zalbeVo
                             }
 
                             //Gestione dati Conversione euro
-                            if (webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
+                            if (fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
                             {
                                 if (emettDatiFiscali.Trim() == "1" || emettDatiFiscali.Trim() == "2" || emettDatiFiscali.Trim() == "3" || emettDatiFiscali.Trim() == "4")
                                 {
-                                    string prefValuta = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
-                                    string prefValutaTarget = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
-                                    string cambio = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
+                                    string prefValuta = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
+                                    string prefValutaTarget = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
+                                    string cambio = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
 
                                     decimal totCambio = (decimal.Parse(totaleConto) * decimal.Parse(cambio));
 
@@ -1149,9 +1149,9 @@ namespace zalbeVo
 
                                 string intestazioneSecondaria = string.Empty;
 
-                                if (String.IsNullOrWhiteSpace(intestazioneSecondaria) && !String.IsNullOrWhiteSpace(webapptest.AppSettings.Settings["confCustomParameter"].Value.ToString().Split('|')[3].ToString()))
+                                if (String.IsNullOrWhiteSpace(intestazioneSecondaria) && !String.IsNullOrWhiteSpace(fileConfig.AppSettings.Settings["confCustomParameter"].Value.ToString().Split('|')[3].ToString()))
                                 {
-                                    intestazioneSecondaria = webapptest.AppSettings.Settings["confCustomParameter"].Value.ToString().Split('|')[3].ToString();
+                                    intestazioneSecondaria = fileConfig.AppSettings.Settings["confCustomParameter"].Value.ToString().Split('|')[3].ToString();
                                 }
 
                                 if (intestazioneSecondaria.Trim() != String.Empty)
@@ -1163,14 +1163,14 @@ namespace zalbeVo
 
                             //Inserimento codice Conto
 
-                            if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
+                            if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
                             {
                                 file.WriteLine(chrChangeFontModeOlivetti);
                                 file.WriteLine(chrChangeFontModeOlivetti + "ID CONTO " + IDConto);
                             }
 
                             //Inserimento numero comanda
-                            if (webapptest.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
+                            if (fileConfig.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
                             {
 
                                 file.WriteLine(chrChangeFontModeOlivetti);
@@ -1215,7 +1215,7 @@ namespace zalbeVo
             {
                 functionLibrary.logger(3, "Preparazione File Scontrino");
                 functionLibrary.logger(4, "Get parametri da Cassa");
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 oConn.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[1].ToString();
                 oConn.Open();
@@ -1251,7 +1251,7 @@ namespace zalbeVo
                 {
                     con = rdr[0].ToString();
                     dataConto = "DATA " + DateTime.Parse(rdr[1].ToString()).ToString("dd/MM/yyyy HH.mm");
-                    if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
+                    if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
                     {
                         conto = rdr[2].ToString();
                     }
@@ -1265,7 +1265,7 @@ namespace zalbeVo
 
                     if (rdr[6].ToString() != "0")
                     {
-                        percSconto = rdr[6].ToString().ToString();
+                        percSconto = rdr[6].ToString();
                     }
 
                     if (rdr[8].ToString() != "0")
@@ -1325,21 +1325,21 @@ namespace zalbeVo
 
                 string codFileTmp = DateTime.Now.Ticks.ToString();
 
-                functionLibrary.logger(3, "Creo File di Stampa " + Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
+                functionLibrary.logger(3, "Creo File di Stampa " + Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
 
-                StreamWriter file = new StreamWriter(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), true);
+                StreamWriter file = new StreamWriter(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), true);
                 file.WriteLine("CLEAR");
                 file.WriteLine("CHIAVE REG");
 
                 int REPARTO = 0;
                 string SQLconti = "";
 
-                if (webapptest.AppSettings.Settings["raggruppaConti"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["raggruppaConti"].Value.ToString() == "0")
                 {
                     REPARTO = 5;
                     SQLconti = "SELECT SUM(a.qta),a.descrizione,SUM(a.prezzoTotale),a.iva,a.IDMOVIMENTO,b.CODIVA FROM tabConti a LEFT OUTER JOIN TABIVA b on a.IVA = b.ALIQUOTA WHERE a.codConto = ?  AND a.NTAVOLO = ? group by a.descrizione,a.iva,a.prezzo,a.id,a.IDMOVIMENTO,b.CODIVA order by a.ID";
                 }
-                if (webapptest.AppSettings.Settings["raggruppaConti"].Value.ToString() == "1")
+                if (fileConfig.AppSettings.Settings["raggruppaConti"].Value.ToString() == "1")
                 {
                     REPARTO = 6;
                     SQLconti = "SELECT SUM(a.qta),descrizione,SUM(a.prezzoTotale),a.iva,a.IDMOVIMENTO,MIN(a.ID),b.CODIVA FROM tabConti a LEFT OUTER JOIN TABIVA b on a.IVA = b.ALIQUOTA WHERE a.codConto = ? AND a.NTAVOLO = ? group by a.descrizione,a.iva,a.prezzo,a.IDMOVIMENTO,b.CODIVA ORDER BY 6";
@@ -1363,7 +1363,7 @@ namespace zalbeVo
                     decimal prezzo = decimal.Parse(rdrConti[2].ToString());
                     decimal pu_Article = prezzo / qta;
                     string iva = rdrConti[3].ToString();
-                    string xReparto = webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString();
+                    string xReparto = fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString();
 
                     if ((pu_Article <= decimal.Zero) && (xReparto == "1"))
                     {
@@ -1390,9 +1390,9 @@ namespace zalbeVo
 
                         if (idMov != "0")
                         {
-                            functionLibrary.logger(3, "Presenti Varianti su articolo. Verifico Stato Inserimento Varianti in Conto impostato a: " + webapptest.AppSettings.Settings["viewVarInConti"].Value.ToString());
+                            functionLibrary.logger(3, "Presenti Varianti su articolo. Verifico Stato Inserimento Varianti in Conto impostato a: " + fileConfig.AppSettings.Settings["viewVarInConti"].Value.ToString());
 
-                            if ((webapptest.AppSettings.Settings["viewVarInConti"].Value.ToString() == "1") && (webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "0") || webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "1" && prezzo > decimal.Zero)
+                            if ((fileConfig.AppSettings.Settings["viewVarInConti"].Value.ToString() == "1") && (fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "0") || fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "1" && prezzo > decimal.Zero)
                             {
                                 functionLibrary.logger(3, "Controllo e inserisco Varianti");
                                 OleDbCommand cmdVar = new OleDbCommand("SELECT DESCVAR,PREZZOVAR FROM TAB_CONTI_VARIANTI WHERE IDMOVIMENTO=? AND CODCONTO=?", oConn);
@@ -1438,7 +1438,7 @@ namespace zalbeVo
                     functionLibrary.logger(2, "Inserisco sconto in euro su scontrino: " + numeroConto + " di " + sconto + "");
                     file.WriteLine("SCONTO VAL=" + sconto.Replace(",",".") + ",DESCR='" + "ARROT." + "'" + ",SUBTOT");
                 }
-                if (webapptest.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString()=="1")
+                if (fileConfig.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString()=="1")
                 {
                     file.WriteLine("PRMSG RIGA=''");
                     file.WriteLine("PRMSG RIGA='Operatore: " + nomeOperatoreIn + "'");
@@ -1466,13 +1466,13 @@ namespace zalbeVo
                 }
 
                 //Gestione dati Conversione euro
-                if (webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
+                if (fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
                 {
                     if (emettDatiFiscali.Trim() == "1" || emettDatiFiscali.Trim() == "2" || emettDatiFiscali.Trim() == "3" || emettDatiFiscali.Trim() == "4")
                     {
-                        string prefValuta = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
-                        string prefValutaTarget = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
-                        string cambio = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
+                        string prefValuta = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
+                        string prefValutaTarget = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
+                        string cambio = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
 
                         decimal totCambio = (decimal.Parse(totaleConto) *  decimal.Parse(cambio));
 
@@ -1484,14 +1484,14 @@ namespace zalbeVo
                     }
                 }
 
-                if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
                 {
                     file.WriteLine("PRMSG RIGA=''");
                     file.WriteLine("PRMSG RIGA='ID CONTO " + con + "'");
                 }
                 //Inserimento numero comanda
 
-                if (webapptest.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
+                if (fileConfig.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
                 {
 
                     file.WriteLine("PRMSG RIGA=''");
@@ -1530,16 +1530,16 @@ namespace zalbeVo
                 if (ConfigurationManager.AppSettings["verificaStatoStampaZIP"].ToString() == "1")
                 {
                     // The printer takes scontrino.txt away once printed: wait up to 10 seconds for the previous receipt.
-                    for (int attesa = 0; attesa < 20 && File.Exists(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), "scontrino.txt")); attesa++)
+                    for (int attesa = 0; attesa < 20 && File.Exists(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), "scontrino.txt")); attesa++)
                     {
                         Thread.Sleep(500);
                     }
-                    if (!File.Exists(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), "scontrino.txt")))
+                    if (!File.Exists(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), "scontrino.txt")))
                     {
-                        functionLibrary.logger(3, "Copio " + codFileTmp + ".tmp in scointrino.txt in cartella di spool scontrini " + webapptest.AppSettings.Settings["pathScontrini"].Value.ToString());
-                        File.Copy(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), webapptest.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "scontrino.txt", true);
+                        functionLibrary.logger(3, "Copio " + codFileTmp + ".tmp in scointrino.txt in cartella di spool scontrini " + fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString());
+                        File.Copy(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "scontrino.txt", true);
                         functionLibrary.logger(3, "Elimino " + codFileTmp + ".tmp");
-                        File.Delete(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
+                        File.Delete(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
 
                     }
                     else
@@ -1550,10 +1550,10 @@ namespace zalbeVo
                 else
                 {
 
-                    functionLibrary.logger(3, "Copio " + codFileTmp + ".tmp in scointrino.txt in cartella di spool scontrini " + webapptest.AppSettings.Settings["pathScontrini"].Value.ToString());
-                    File.Copy(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), webapptest.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "scontrino.txt", true);
+                    functionLibrary.logger(3, "Copio " + codFileTmp + ".tmp in scointrino.txt in cartella di spool scontrini " + fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString());
+                    File.Copy(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"), fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString() + Path.DirectorySeparatorChar + "scontrino.txt", true);
                     functionLibrary.logger(3, "Elimino " + codFileTmp + ".tmp");
-                    File.Delete(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
+                    File.Delete(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), codFileTmp + ".tmp"));
 
                 }
 
@@ -1579,7 +1579,7 @@ namespace zalbeVo
             {
                 functionLibrary.logger(3, "Preparazione File Scontrino");
                 functionLibrary.logger(4, "Get parametri da Cassa");
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 oConn.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[1].ToString();
                 oConn.Open();
@@ -1616,7 +1616,7 @@ namespace zalbeVo
                 {
                     con = rdr[0].ToString();
                     dataConto = "DATA " + DateTime.Parse(rdr[1].ToString()).ToString("dd/MM/yyyy HH.mm");
-                    if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
+                    if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
                     {
                         conto = rdr[2].ToString();
                     }
@@ -1630,7 +1630,7 @@ namespace zalbeVo
 
                     if (rdr[6].ToString() != "0")
                     {
-                        percSconto = rdr[6].ToString().ToString();
+                        percSconto = rdr[6].ToString();
                         sconto = decimal.Parse(rdr[7].ToString()).ToString("N02");
                     }
 
@@ -1690,12 +1690,12 @@ namespace zalbeVo
                 rdr.Close();
 
                 string nomeFileOlivetti = verificaNomeFileStampa("TABLET_" + tavolo + "_" + numeroConto + ".txt");
-                functionLibrary.logger(3, "Creo File di Stampa " + webapptest.AppSettings.Settings["pathScontrini"].Value.ToString() + "\\" + nomeFileOlivetti);
-                StreamWriter file = new StreamWriter(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString() + "\\" + nomeFileOlivetti, true);
+                functionLibrary.logger(3, "Creo File di Stampa " + fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString() + "\\" + nomeFileOlivetti);
+                StreamWriter file = new StreamWriter(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString() + "\\" + nomeFileOlivetti, true);
 
                 file.WriteLine("1322");
 
-                if (webapptest.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString() == "1")
+                if (fileConfig.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString() == "1")
                 {
                     file.WriteLine("112 ;");
                     file.WriteLine("112 ;Operatore: " + nomeOperatoreIn);
@@ -1725,11 +1725,11 @@ namespace zalbeVo
 
                 string SQLconti = "";
 
-                if (webapptest.AppSettings.Settings["raggruppaConti"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["raggruppaConti"].Value.ToString() == "0")
                 {
                     SQLconti = "SELECT SUM(qta),descrizione,SUM(prezzoTotale),iva,IDMOVIMENTO FROM tabConti WHERE codConto = ? AND NTAVOLO = ? group by descrizione,iva,prezzo,id,IDMOVIMENTO order by ID";
                 }
-                if (webapptest.AppSettings.Settings["raggruppaConti"].Value.ToString() == "1")
+                if (fileConfig.AppSettings.Settings["raggruppaConti"].Value.ToString() == "1")
                 {
                     SQLconti = "SELECT SUM(qta),descrizione,SUM(prezzoTotale),iva,IDMOVIMENTO,MIN(ID) FROM tabConti WHERE codConto = ? AND NTAVOLO = ? group by descrizione,iva,prezzo,IDMOVIMENTO ORDER BY 6";
                 }
@@ -1750,8 +1750,8 @@ namespace zalbeVo
                     decimal prezzo = decimal.Parse(rdrConti[2].ToString());
                     decimal pu_Article = prezzo / qta;
                     string iva = rdrConti[3].ToString();
-                    int nColonne = int.Parse(webapptest.AppSettings.Settings["nColonneScontrino"].Value.ToString());
-                    string xReparto = webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString();
+                    int nColonne = int.Parse(fileConfig.AppSettings.Settings["nColonneScontrino"].Value.ToString());
+                    string xReparto = fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString();
 
                     if ((pu_Article <= decimal.Zero) && (xReparto == "1"))
                     {
@@ -1769,15 +1769,15 @@ namespace zalbeVo
 
                         if (qta > 1)
                         {
-                            if (webapptest.AppSettings.Settings["usaTotalizzatoreOlivetti"].Value.ToString() == "1")
+                            if (fileConfig.AppSettings.Settings["usaTotalizzatoreOlivetti"].Value.ToString() == "1")
                             {
                                 file.WriteLine("1341 ;" +
                                    prezzo + ";" +
                                    descrizione.PadRight(nColonne + 1).Remove(nColonne) + ";" + ";" +
-                                   webapptest.AppSettings.Settings["nTotalizzatoreOlivetti"].Value.ToString() + " ; " + qta.ToString() + " x " + pu_Article.ToString("N02") + " ; " + "0");
+                                   fileConfig.AppSettings.Settings["nTotalizzatoreOlivetti"].Value.ToString() + " ; " + qta.ToString() + " x " + pu_Article.ToString("N02") + " ; " + "0");
                             }
 
-                            if (webapptest.AppSettings.Settings["usaTotalizzatoreOlivetti"].Value.ToString() == "0")
+                            if (fileConfig.AppSettings.Settings["usaTotalizzatoreOlivetti"].Value.ToString() == "0")
                             {
                                 file.WriteLine("5325 ;" +
                                     prezzo + ";" +
@@ -1788,15 +1788,15 @@ namespace zalbeVo
 
                         if (qta < 2)
                         {
-                            if (webapptest.AppSettings.Settings["usaTotalizzatoreOlivetti"].Value.ToString() == "1")
+                            if (fileConfig.AppSettings.Settings["usaTotalizzatoreOlivetti"].Value.ToString() == "1")
                             {
                                 file.WriteLine("1341 ;" +
                                    prezzo + ";" +
                                    descrizione.PadRight(nColonne + 1).Remove(nColonne) + ";" + ";" +
-                                   webapptest.AppSettings.Settings["nTotalizzatoreOlivetti"].Value.ToString() + " ;    ; " + "0");
+                                   fileConfig.AppSettings.Settings["nTotalizzatoreOlivetti"].Value.ToString() + " ;    ; " + "0");
                             }
 
-                            if (webapptest.AppSettings.Settings["usaTotalizzatoreOlivetti"].Value.ToString() == "0")
+                            if (fileConfig.AppSettings.Settings["usaTotalizzatoreOlivetti"].Value.ToString() == "0")
                             {
                                 file.WriteLine("5325 ;" +
                                     prezzo + ";" +
@@ -1807,9 +1807,9 @@ namespace zalbeVo
 
                         if (idMov != "0")
                         {
-                            functionLibrary.logger(3, "Presenti Varianti su articolo. Verifico Stato Inserimento Varianti in Conto impostato a: " + webapptest.AppSettings.Settings["viewVarInConti"].Value.ToString());
+                            functionLibrary.logger(3, "Presenti Varianti su articolo. Verifico Stato Inserimento Varianti in Conto impostato a: " + fileConfig.AppSettings.Settings["viewVarInConti"].Value.ToString());
 
-                            if ((webapptest.AppSettings.Settings["viewVarInConti"].Value.ToString() == "1") && (webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "0") || webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "1" && prezzo > decimal.Zero)
+                            if ((fileConfig.AppSettings.Settings["viewVarInConti"].Value.ToString() == "1") && (fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "0") || fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "1" && prezzo > decimal.Zero)
                             {
 
                                 functionLibrary.logger(3, "Controllo e inserisco Varianti");
@@ -1861,13 +1861,13 @@ namespace zalbeVo
                 }
 
                 //Gestione dati Conversione euro
-                if (webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
+                if (fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
                 {
                     if (emettDatiFiscali.Trim() == "1" || emettDatiFiscali.Trim() == "2" || emettDatiFiscali.Trim() == "3" || emettDatiFiscali.Trim() == "4")
                     {
-                        string prefValuta = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
-                        string prefValutaTarget = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
-                        string cambio = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
+                        string prefValuta = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
+                        string prefValutaTarget = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
+                        string cambio = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
 
                         decimal totCambio = (decimal.Parse(totaleConto) * decimal.Parse(cambio));
 
@@ -1879,13 +1879,13 @@ namespace zalbeVo
                     }
                 }
 
-                if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
                 {
                     file.WriteLine("112 ;");
                     file.WriteLine("112 ;ID CONTO " + con);
                 }
 
-                if (webapptest.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
+                if (fileConfig.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
                 {
 
                     file.WriteLine("112 ;");
@@ -1950,7 +1950,7 @@ namespace zalbeVo
             {
                 functionLibrary.logger(3, "Preparazione File Scontrino");
                 functionLibrary.logger(4, "Get parametri da Cassa");
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 oConn.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[1].ToString();
                 oConn.Open();
@@ -1989,7 +1989,7 @@ namespace zalbeVo
                 {
                     con = rdr[0].ToString();
                     dataConto = "DATA " + DateTime.Parse(rdr[1].ToString()).ToString("dd/MM/yyyy HH.mm");
-                    if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
+                    if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
                     {
                         conto = rdr[2].ToString();
                     }
@@ -2003,7 +2003,7 @@ namespace zalbeVo
 
                     if (rdr[6].ToString() != "0")
                     {
-                        percSconto = rdr[6].ToString().ToString();
+                        percSconto = rdr[6].ToString();
                         decimal.Parse(rdr[7].ToString()).ToString("N02");
                     }
 
@@ -2064,16 +2064,16 @@ namespace zalbeVo
                 rdr.Close();
 
                 string nomeFile = verificaNomeFileStampa("TABLET_" + tavolo + "_" + numeroConto + ".txt");
-                functionLibrary.logger(3, "Creo File di Stampa " + Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile));
+                functionLibrary.logger(3, "Creo File di Stampa " + Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile));
 
-                StreamWriter file = new StreamWriter(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile), true);
+                StreamWriter file = new StreamWriter(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile), true);
 
                 string header = functionLibrary.intestazioneStampe("1");
 
                 file.WriteLine("K");
                 file.WriteLine(header);
 
-                if (webapptest.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString() == "1")
+                if (fileConfig.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString() == "1")
                 {
                     file.WriteLine("\" \"@");
                     file.WriteLine("\"Operatore: " + nomeOperatoreIn + "\"@");
@@ -2104,12 +2104,12 @@ namespace zalbeVo
                 int REPARTO = 0;
                 string SQLconti = "";
 
-                if (webapptest.AppSettings.Settings["raggruppaConti"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["raggruppaConti"].Value.ToString() == "0")
                 {
                     REPARTO = 5;
                     SQLconti = "SELECT SUM(a.qta),a.descrizione,SUM(a.prezzoTotale),a.iva,a.IDMOVIMENTO,b.CODIVA FROM tabConti a LEFT OUTER JOIN TABIVA b on a.IVA = b.ALIQUOTA WHERE a.codConto = ?  AND a.NTAVOLO = ? group by a.descrizione,a.iva,a.prezzo,a.id,a.IDMOVIMENTO,b.CODIVA order by a.ID";
                 }
-                if (webapptest.AppSettings.Settings["raggruppaConti"].Value.ToString() == "1")
+                if (fileConfig.AppSettings.Settings["raggruppaConti"].Value.ToString() == "1")
                 {
                     REPARTO = 6;
                     SQLconti = "SELECT SUM(a.qta),descrizione,SUM(a.prezzoTotale),a.iva,a.IDMOVIMENTO,MIN(a.ID),b.CODIVA FROM tabConti a LEFT OUTER JOIN TABIVA b on a.IVA = b.ALIQUOTA WHERE a.codConto = ? AND a.NTAVOLO = ? group by a.descrizione,a.iva,a.prezzo,a.IDMOVIMENTO,b.CODIVA ORDER BY 6";
@@ -2132,8 +2132,8 @@ namespace zalbeVo
                     decimal prezzo = decimal.Parse(rdrConti[2].ToString());
                     decimal pu_Article = prezzo / qta;
                     string iva = rdrConti[3].ToString();
-                    int nColonne = int.Parse(webapptest.AppSettings.Settings["nColonneScontrino"].Value.ToString());
-                    string xReparto = webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString();
+                    int nColonne = int.Parse(fileConfig.AppSettings.Settings["nColonneScontrino"].Value.ToString());
+                    string xReparto = fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString();
 
                     if ((pu_Article <= decimal.Zero) && (xReparto == "1"))
                     {
@@ -2161,9 +2161,9 @@ namespace zalbeVo
 
                         if (idMov != "0")
                         {
-                            functionLibrary.logger(3, "Presenti Varianti su articolo. Verifico Stato Inserimento Varianti in Conto impostato a: " + webapptest.AppSettings.Settings["viewVarInConti"].Value.ToString());
+                            functionLibrary.logger(3, "Presenti Varianti su articolo. Verifico Stato Inserimento Varianti in Conto impostato a: " + fileConfig.AppSettings.Settings["viewVarInConti"].Value.ToString());
 
-                            if ((webapptest.AppSettings.Settings["viewVarInConti"].Value.ToString() == "1") && (webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "0") || webapptest.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "1" && prezzo > decimal.Zero)
+                            if ((fileConfig.AppSettings.Settings["viewVarInConti"].Value.ToString() == "1") && (fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "0") || fileConfig.AppSettings.Settings["ExludeZeroItemPriceAddition"].Value.ToString() == "1" && prezzo > decimal.Zero)
                             {
 
                                 functionLibrary.logger(3, "Controllo e inserisco Varianti");
@@ -2216,13 +2216,13 @@ namespace zalbeVo
                 }
 
                 //Gestione dati Conversione euro
-                if (webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
+                if (fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[0].ToString().Trim() == "1")
                 {
                     if (emettDatiFiscali.Trim() == "1" || emettDatiFiscali.Trim() == "2" || emettDatiFiscali.Trim() == "3" || emettDatiFiscali.Trim() == "4")
                     {
-                        string prefValuta = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
-                        string prefValutaTarget = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
-                        string cambio = webapptest.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
+                        string prefValuta = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[1].ToString();
+                        string prefValutaTarget = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[2].ToString();
+                        string cambio = fileConfig.AppSettings.Settings["cambioValuta"].Value.ToString().Split('|')[3].ToString();
 
                         decimal totCambio = (decimal.Parse(totaleConto) * decimal.Parse(cambio));
 
@@ -2234,14 +2234,14 @@ namespace zalbeVo
                     }
                 }
 
-                if (webapptest.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["hideNconto"].Value.ToString() == "0")
                 {
                     file.WriteLine("\" \"@");
                     file.WriteLine("\"ID CONTO " + con + "\"@");
                 }
                 //Inserimento numero comanda
 
-                if (webapptest.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
+                if (fileConfig.AppSettings.Settings["viewCodContoComande"].Value.ToString() == "1" && nTavolo == "0")
                 {
                     file.WriteLine("\" \"@");
                     file.WriteLine("\"NUMERO. " + NrC + "\"@");
@@ -2277,7 +2277,7 @@ namespace zalbeVo
                 file.Close();
 
                 functionLibrary.logger(3, "Cambio estensione file da " + nomeFile + " a " + nomeFile.Replace(".txt", ".SC"));
-                File.Move(Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile), Path.Combine(webapptest.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile.Replace(".txt", ".SC")));
+                File.Move(Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile), Path.Combine(fileConfig.AppSettings.Settings["pathScontrini"].Value.ToString(), nomeFile.Replace(".txt", ".SC")));
 
                 trovaNumeroComanda("aggiorna", "",null);
 
@@ -2405,9 +2405,9 @@ namespace zalbeVo
 
                 string queryAggiornaStatoTavolo = "UPDATE TABTAVOLI SET VALORE='0', STATO='LIBERATO',CODICECONTO='',DESCRIZIONE='', OPN_EDIT='',OPC_EDIT='',TIMESTAMP_EDIT='',TYPE_EDIT='' where numero =?";
 
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
                 
-                if (webapptest.AppSettings.Settings["EliminaPrenotazioneInChiusura"].Value.ToString()=="1")
+                if (fileConfig.AppSettings.Settings["EliminaPrenotazioneInChiusura"].Value.ToString()=="1")
                 {
                     functionLibrary.logger(3, "Parametro Elimina PrenotazioneInChiusura predisposto per lasciare prenotazione attiva su tavolo");
                     queryAggiornaStatoTavolo = "UPDATE TABTAVOLI SET VALORE='0', STATO='LIBERATO',CODICECONTO='', OPN_EDIT='',OPC_EDIT='',TIMESTAMP_EDIT='',TYPE_EDIT='' where numero =?";
@@ -2425,7 +2425,7 @@ namespace zalbeVo
                     oConn.Close();
                 }
 
-                if (webapptest.AppSettings.Settings["EliminaPrenotazioneInChiusura"].Value.ToString() == "0")
+                if (fileConfig.AppSettings.Settings["EliminaPrenotazioneInChiusura"].Value.ToString() == "0")
                 {
                     functionLibrary.logger(3, "Eliminazione Prenotazione");
                     DataSet rs = new DataSet();
@@ -2471,7 +2471,7 @@ namespace zalbeVo
 
             try
             {
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 if (usaStorico == "0")
                 {
@@ -2543,7 +2543,7 @@ namespace zalbeVo
                         tipoConto = langFunc.getStringDescription("stp.descNomeConto",lang);
                     }
 
-                    if (webapptest.AppSettings.Settings["hideNConto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
+                    if (fileConfig.AppSettings.Settings["hideNConto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
                     {
                         tipoConto = tipoConto + "";
                     }
@@ -2574,7 +2574,7 @@ namespace zalbeVo
 
                     if (rdr[6].ToString() != "0")
                     {
-                        percSconto = rdr[6].ToString().ToString() + "% " + decimal.Parse(rdr[7].ToString()).ToString("N02");
+                        percSconto = rdr[6].ToString() + "% " + decimal.Parse(rdr[7].ToString()).ToString("N02");
                     }
 
                     if (rdr[8].ToString() != "0")
@@ -2670,7 +2670,7 @@ namespace zalbeVo
                                 dat_cl = dat_cl + "\n" + "P.I. " + rdrCliente[5].ToString();
                             }
 
-                            if (webapptest.AppSettings.Settings["inserisciIdDestinatarioFatture"].Value.ToString() == "1")
+                            if (fileConfig.AppSettings.Settings["inserisciIdDestinatarioFatture"].Value.ToString() == "1")
                             {
                                 if (rdrCliente[8].ToString().Trim() != String.Empty)
                                 {
@@ -2748,7 +2748,7 @@ namespace zalbeVo
                     decimal.Parse(rdr[4].ToString()).ToString("N02");
                     totaleConto = decimal.Parse(rdr[4].ToString()).ToString("N02");
 
-                    if (rdr[17].ToString() == "3" && webapptest.AppSettings.Settings["stampaScorporoIva"].Value.ToString() == "1")
+                    if (rdr[17].ToString() == "3" && fileConfig.AppSettings.Settings["stampaScorporoIva"].Value.ToString() == "1")
                     {
                         int QTACastIVA = 0;
                         functionLibrary.logger(3, "Calcolo Quantità Castelletti Iva da usare per conto: " + numeroConto);
@@ -2795,7 +2795,7 @@ namespace zalbeVo
                         
                     }
 
-                    if (rdr[17].ToString() == "4" && webapptest.AppSettings.Settings["stampaScorporoIva"].Value.ToString() == "1")
+                    if (rdr[17].ToString() == "4" && fileConfig.AppSettings.Settings["stampaScorporoIva"].Value.ToString() == "1")
                     {
                         int QTACastIVA = 0;
                         
@@ -2956,7 +2956,7 @@ namespace zalbeVo
 
                 if (nonRiscosso != "0")
                 {
-                    conto = conto + webapptest.AppSettings.Settings["descFormaPagamento"].Value.ToString() + nonRiscosso.PadLeft(38 - webapptest.AppSettings.Settings["descFormaPagamento"].Value.ToString().Length) + "\n";
+                    conto = conto + fileConfig.AppSettings.Settings["descFormaPagamento"].Value.ToString() + nonRiscosso.PadLeft(38 - fileConfig.AppSettings.Settings["descFormaPagamento"].Value.ToString().Length) + "\n";
                 }
 
                 if (contante != "0")
@@ -3024,7 +3024,7 @@ namespace zalbeVo
 
             try
             {
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 if (usaStorico == "0")
                 {
@@ -3098,7 +3098,7 @@ namespace zalbeVo
                         tipoConto = langFunc.getStringDescription("stp.descNomeConto",lang);
                     }
 
-                    if (webapptest.AppSettings.Settings["hideNConto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
+                    if (fileConfig.AppSettings.Settings["hideNConto"].Value.ToString() == "1" && rdr[17].ToString() == "2")
                     {
                         tipoConto = tipoConto + "";
                     }
@@ -3129,7 +3129,7 @@ namespace zalbeVo
 
                     if (rdr[6].ToString() != "0")
                     {
-                        percSconto = rdr[6].ToString().ToString() + "% " + decimal.Parse(rdr[7].ToString()).ToString("N02");
+                        percSconto = rdr[6].ToString() + "% " + decimal.Parse(rdr[7].ToString()).ToString("N02");
                     }
 
                     if (rdr[8].ToString() != "0")
@@ -3681,7 +3681,7 @@ namespace zalbeVo
             try {
                 string nomeOperatoreIn = String.Empty;
                 functionLibrary.logger(4, "Get parametri da Cassa");
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 functionLibrary.logger(3, "Verifica e configurazione intestazione");
                 string intestazioneCliente = String.Empty;
@@ -3745,7 +3745,7 @@ namespace zalbeVo
 
                 termineScritturaContoAggiornamentoTbl(nConto, nTavolo);
 
-                if (webapptest.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString() == "1")
+                if (fileConfig.AppSettings.Settings["printNomeOperatore"].Value.ToString().Split('|')[2].ToString() == "1")
                 {
                     //Recupero il nominativo dell'operatore in funzione del suo codice operatore.
                     string operatore = getNomeOperatoreDaCodOperatore(codCam);
@@ -3762,12 +3762,12 @@ namespace zalbeVo
                 //Pocedo con la scrittura/emissione a seconda del tipo chiusura richiesto dal cameriere per il conto precedentemente selezionato.
 
                 functionLibrary.logger(3, "Pocedo con funzioni di chiusura per ID: " + idTipoConto);
-                functionLibrary.logger(3, "Stampante Extra Impostato a: " + webapptest.AppSettings.Settings["usaStampanteExtra"].Value.ToString());
-                functionLibrary.logger(3, "Tipo Registratore Impostato a : " + webapptest.AppSettings.Settings["tipoReg"].Value.ToString());
+                functionLibrary.logger(3, "Stampante Extra Impostato a: " + fileConfig.AppSettings.Settings["usaStampanteExtra"].Value.ToString());
+                functionLibrary.logger(3, "Tipo Registratore Impostato a : " + fileConfig.AppSettings.Settings["tipoReg"].Value.ToString());
 
                 if (idTipoConto == "2" || idTipoConto == "3")
                 {
-                    if (webapptest.AppSettings.Settings["usaStampanteExtra"].Value.ToString() == "1")
+                    if (fileConfig.AppSettings.Settings["usaStampanteExtra"].Value.ToString() == "1")
                     {
                         scriviContoDaNumConto(nConto, nTavolo, intestazioneCliente, nomeOperatoreIn);
                     }
@@ -3775,22 +3775,22 @@ namespace zalbeVo
 
                 if (idTipoConto == "1")
                 {
-                    if (webapptest.AppSettings.Settings["tipoReg"].Value.ToString() == "TERMICA")
+                    if (fileConfig.AppSettings.Settings["tipoReg"].Value.ToString() == "TERMICA")
                     {
                         scriviContoDaNumConto(nConto, nTavolo, intestazioneCliente, nomeOperatoreIn);
                     }
 
-                    if (webapptest.AppSettings.Settings["tipoReg"].Value.ToString() == "ZIP")
+                    if (fileConfig.AppSettings.Settings["tipoReg"].Value.ToString() == "ZIP")
                     {
                         scriviScontrinoZIP(nConto, nTavolo, intestazioneCliente, nomeOperatoreIn,metodoPagamento);
                     }
 
-                    if (webapptest.AppSettings.Settings["tipoReg"].Value.ToString() == "OLIVETTI")
+                    if (fileConfig.AppSettings.Settings["tipoReg"].Value.ToString() == "OLIVETTI")
                     {
                         scriviScontrinoOLIVETTI(nConto, nTavolo, intestazioneCliente, nomeOperatoreIn,metodoPagamento);
                     }
 
-                    if (webapptest.AppSettings.Settings["tipoReg"].Value.ToString() == "OLIVETTI_300")
+                    if (fileConfig.AppSettings.Settings["tipoReg"].Value.ToString() == "OLIVETTI_300")
                     {
                         scriviScontrinoOLIVETTI300(nConto, nTavolo, intestazioneCliente, nomeOperatoreIn, metodoPagamento);
                     }
@@ -3817,7 +3817,7 @@ namespace zalbeVo
             {
                 string nomeOperatoreIn = String.Empty;
                 functionLibrary.logger(4, "Get parametri da Cassa");
-                Configuration webapptest = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
+                Configuration fileConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationManager.AppSettings["pathGarlalinCashLight"].ToString() + "\\Cassa.exe");
 
                 functionLibrary.logger(3, "Verifica e configurazione intestazione");
                 string intestazioneCliente = String.Empty;
